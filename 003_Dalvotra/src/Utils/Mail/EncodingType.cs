@@ -1,0 +1,9 @@
+namespace Dalvotra.Utils.Mail {
+	/// <summary>
+	/// Encoding type for email
+	/// </summary>
+	internal enum EncodingType {Multipart
+					   , QoutedPrintable
+					   , Base64
+	}
+}
