@@ -161,7 +161,7 @@ namespace Dalvotra.Utils.Mail{
 			set{
 				// Setting MultiPart adds a "boundary" parameter each time; Hashtable.Add throws if
 				// the key is already there, so MultiPart can only be set once per part.
-				if(value==EncodingType.MultiPart) ContentTypeDescription.Add("boundary",GenerateBoundary());
+				if(value==EncodingType.Multipart) ContentTypeDescription.Add("boundary",GenerateBoundary());
 				_TransportEncoding=value;
 			}
 		}
@@ -226,7 +226,7 @@ namespace Dalvotra.Utils.Mail{
 			byte[] header=this.MakeHeader();
 			int length=header.Length;
 
-			if(this.TransportEncoding==EncodingType.MultiPart){
+			if(this.TransportEncoding==EncodingType.Multipart){
 				//set boundaries
 				byte[] Boundaries=new byte[this.BoundaryBytes.Length+8];
 				byte[] LastBoundary=new byte[0];
@@ -309,7 +309,7 @@ namespace Dalvotra.Utils.Mail{
 			}
 			sb.Append("\r\n");
 
-			if(this.TransportEncoding!=EncodingType.MultiPart){
+			if(this.TransportEncoding!=EncodingType.Multipart){
 				sb.AppendFormat("Content-Transfer-Encoding: {0}\r\n",this.EncodingType2String(this.TransportEncoding));
 			}
 			if(Disposition.Length!=0){
@@ -330,7 +330,7 @@ namespace Dalvotra.Utils.Mail{
 			}
 			// A multipart header ends with a blank line followed by the opening delimiter, which
 			// is why MakeContent adds no separator before the first child.
-			if(this.TransportEncoding==EncodingType.MultiPart){
+			if(this.TransportEncoding==EncodingType.Multipart){
 				sb.Append("\r\n");
 				sb.AppendFormat("--{0}\r\n",this.ContentTypeDescription["boundary"].ToString());
 			}
