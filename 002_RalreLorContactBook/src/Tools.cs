@@ -58,7 +58,7 @@ namespace RalreLor.ContactBook
 			try
 			{
 				if(username != "")
-					msg.SendMe(smtpServer, smtpPort, MailSenderAuthenticationMethod.EnableSmtpAuthentication, username, password);
+					msg.SendMe(smtpServer, smtpPort, MailSenderAuthenticationMethod.BasicAuthentication, username, password);
 				else
 					msg.SendMe(smtpServer, smtpPort);
 

@@ -122,7 +122,7 @@ namespace RalreLor.ContactBook
 			try 
             {
 				if (user_mail != "") 
-					message.SendMe(smtpServer, port, MailSenderAuthenticationMethod.LOGIN, user_mail, user_pass);
+					message.SendMe(smtpServer, port, MailSenderAuthenticationMethod.BasicAuthentication, user_mail, user_pass);
 				else
 					message.SendMe(smtpServer, port);
                 lblMessage.Text = "你的邮件已经发送成功!";
