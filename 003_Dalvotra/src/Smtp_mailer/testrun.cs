@@ -43,7 +43,7 @@ namespace Dalvotra.Smtp_mailer {
 						options.Log.LogSuccesses = true;
 						// Logging of failures and successes is switched on first so that the log
 						// printed below lists every file that was embedded or skipped.
-						message.ReadHTMLBody("127.0.0.1/smtp-mailer-tests/", options);
+						message.ReadHTMLBody("http://127.0.0.1/smtp-mailer-tests/", options);
 						
 						
 						System.Console.WriteLine(options.Log.Message);
