@@ -61,11 +61,12 @@ namespace System.Data.OleDb
         public OleDbConnection(string connectionString)
         {
             DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
-            string source = builder["Data Source"].ToString();
+            object source;
+            builder.TryGetValue("Data Source", out source);
             string dataDirectory = AppDomain.CurrentDomain.GetData("DataDirectory") as string ?? AppDomain.CurrentDomain.BaseDirectory;
-            if (source.StartsWith("|DataDirectory|"))
-                source = Path.Combine(dataDirectory, source.Substring(15).TrimStart('\\', '/'));
-            _file = source;
+            if (((string)source).StartsWith("|DataDirectory|"))
+                source = Path.Combine(dataDirectory, ((string)source).Substring(15).TrimStart('\\', '/'));
+            _file = (string)source;
             object extended;
             _excel = builder.TryGetValue("Extended Properties", out extended) && extended.ToString().StartsWith("Excel");
         }
