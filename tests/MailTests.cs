@@ -137,7 +137,7 @@ namespace Tests
             {
                 MailMessage msg = Message();
                 msg.ReadHTMLBody(web.Root + "form", new Hashtable { { "name", "a b&c" } });
-                Assert.Contains("name=a+b%26c", msg.HTMLBody);
+                Assert.Contains("name=a%20b%26c", msg.HTMLBody);
 
                 web.Files["x/page.xhtml"] = "<html><body><img src=\"image.gif\"/></body></html>";
                 web.Files["x/image.gif"] = "GIF89a";

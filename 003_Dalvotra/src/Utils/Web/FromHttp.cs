@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Web;
 
 namespace Dalvotra.Utils.Web{
 	/// <summary>
@@ -45,7 +44,7 @@ namespace Dalvotra.Utils.Web{
 			StringBuilder sb=new StringBuilder();
 			foreach(DictionaryEntry pair in postData){
 				if(sb.Length!=0) sb.Append('&');
-				sb.Append(HttpUtility.UrlEncode(pair.Key.ToString())).Append('=').Append(HttpUtility.UrlEncode(pair.Value+""));
+				sb.Append(Uri.EscapeDataString(pair.Key.ToString())).Append('=').Append(Uri.EscapeDataString(pair.Value+""));
 			}
 			return sb.ToString();
 		}
