@@ -111,7 +111,8 @@ namespace Tests
         public static string Part(string message, string header)
         {
             int start = message.IndexOf("\r\n\r\n", message.IndexOf(header)) + 4;
-            return message.Substring(start, message.IndexOf("\r\n\r\n--", start) - start);
+            int end = message.IndexOf("\r\n\r\n--", start);
+            return message.Substring(start, (end < 0 ? message.TrimEnd().Length : end) - start);
         }
 
         public static string QuotedPrintable(string text)

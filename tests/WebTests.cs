@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests
+{
+    public class WebTests : IClassFixture<ContactBookSite>
+    {
+        readonly ContactBookSite _site;
+
+        public WebTests(ContactBookSite site) { _site = site; }
+
+        static Browser Admin() { return Browser.LoggedIn("Admin", "admin"); }
+
+        // Adds a contact through AddItem.aspx
+        static void AddContact(Browser browser, string name, string index, string group)
+        {
+            browser.Get("AddItem.aspx");
+            browser.Post("tbName", name, "ddlNameIndex", index, "ddlGroup", "", "tbGroup", group, "tbMobilePhone", "139" + name.Length, "tbEmail", "c@x.example", "btnAdd", "添加");
+            Assert.Contains("该信息已经成功添加到你的通讯簿中。", browser.Html);
+        }
+
+        static string[] Names(Browser browser)
+        {
+            return Regex.Matches(browser.Html, @"detail\.aspx\?id=\d+"">([^<]+)<").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+        }
+
+        [Fact]
+        public void LogIn()
+        {
+            Browser browser = new Browser();
+            browser.Get("login.aspx");
+            browser.Post("tbUsername", "Admin", "tbPassword", "wrong", "btnLogon.x", "5", "btnLogon.y", "5");
+            Assert.Contains("错误的用户名或登录密码", browser.Html);
+            browser.Post("btnRegister.x", "5", "btnRegister.y", "5");
+            Assert.EndsWith("/common/register.aspx", browser.Url);
+            Assert.Contains("用户: <strong>Administrator</strong>", Admin().Html);
+
+            _site.Sql("UPDATE Settings SET [Value]='0' WHERE [Key]='AllowUserLogon'");
+            Assert.Contains("系统暂时关闭普通用户登录。", Browser.LoggedIn("Guest", "guest").Html);
+            _site.Sql("UPDATE Settings SET [Value]='1' WHERE [Key]='AllowUserLogon'; UPDATE Users SET Enabled=0 WHERE Username='Public'");
+            Browser disabled = Browser.LoggedIn("Public", "public");
+            Assert.Contains("你的用户账号已被禁用或还未开通。", disabled.Html);
+            Assert.Contains("images/login_button_disabled.gif", disabled.Html);
+            _site.Sql("UPDATE Users SET Enabled=1 WHERE Username='Public'");
+        }
+
+        [Fact]
+        public void Register()
+        {
+            _site.Sql("UPDATE Settings SET [Value]='1' WHERE [Key]='EmailNotification'");
+            Browser browser = new Browser();
+            browser.Get("common/register.aspx");
+            string[] user = { "tbName", "Carol", "tbEmail", "carol@x.example", "tbUsername", "carol", "tbPassword", "pw", "tbPasswordAgain", "pw", "btnRegister", "注册" };
+            browser.Post(user.Concat(new[] { "tbUsername", "guest" }).ToArray());
+            Assert.Contains("你输入的登录名为系统保留", browser.Html);
+            browser.Post(user.Concat(new[] { "tbPasswordAgain", "other" }).ToArray());
+            Assert.Contains("你必须提供一致的密码，且不能为空。", browser.Html);
+            browser.Post(user.Concat(new[] { "tbUsername", "1carol" }).ToArray());
+            Assert.Contains("请输入有效的登录名。", browser.Html);
+            browser.Post(user);
+            Assert.Contains("用户 <strong>carol</strong> 已经注册成功，请返回登录页面登录你的通讯簿。", browser.Html);
+            Assert.Contains(_site.Mails(), m => m.Contains("To: carol@x.example") && Mime.QuotedPrintable(Mime.Part(m, "text/plain")).Contains("登录名: carol\r\n密码: pw\r\n"));
+            Assert.Contains("用户: <strong>Carol</strong>", Browser.LoggedIn("carol", "pw").Html);
+            browser.Post("btnBack", "返回");
+            Assert.EndsWith("/login.aspx", browser.Url);
+            _site.Sql("UPDATE Settings SET [Value]='0' WHERE [Key]='AllowRegistration'");
+            Assert.Contains("抱歉，我们暂不接受新用户注册。", browser.Get("common/register.aspx"));
+            _site.Sql("UPDATE Settings SET [Value]='1' WHERE [Key]='AllowRegistration'");
+        }
+
+        [Fact]
+        public void AddViewEditSearchFilterAndDeleteContacts()
+        {
+            Browser browser = Browser.LoggedIn("Guest", "guest");
+            browser.Get("AddItem.aspx");
+            browser.Post("tbName", "Bad", "tbGroup", "G", "tbBirthday", "not a date", "btnAdd", "添加");
+            Assert.Contains("生日: 无效的日期格式!", browser.Html);
+            AddContact(browser, "张三", "Z", "朋友");
+            AddContact(browser, "李四", "L", "同事");
+            AddContact(browser, "Other", "0", "同事");
+            browser.Get("default.aspx");
+            string zhang = Regex.Match(browser.Html, @"detail\.aspx\?id=(\d+)"">张三<").Groups[1].Value;
+
+            browser.Get("detail.aspx?id=" + zhang);
+            Assert.Contains("<td>张三</td>", browser.Html);
+            Assert.Contains("还没有上传照片。", browser.Html);
+            Assert.Contains("你无权查看该通讯簿记录。", Admin().Get("detail.aspx?id=" + zhang));
+            browser.Click("修改");
+            Assert.EndsWith("/update.aspx?id=" + zhang, browser.Url);
+
+            Assert.Contains("value=\"139" + "张三".Length + "\"", browser.Html);
+            browser.Post("tbNickname", "小张", "tbBirthday", "1990-5-1", "btnUpdate", "更新");
+            Assert.Contains("该通讯簿条目已经成功更新。", browser.Html);
+            browser.Upload("photo", "me.txt", new byte[] { 1 }, "btnUpload", "上传照片");
+            Assert.DoesNotContain("<option value=\"photos/", browser.Html);
+            browser.Upload("photo", "me.gif", Encoding.ASCII.GetBytes("GIF89a"), "btnUpload", "上传照片");
+            Assert.Contains("<option value=\"photos/" + zhang + "_0.GIF\">", browser.Html);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(_site.Web, "photos/" + zhang + "_0.GIF")));
+            browser.Click("查看");
+            Assert.Contains("<td>小张</td>", browser.Html);
+            Assert.Contains("<td>1990/5/1</td>", browser.Html);
+            Assert.Contains("<img src=\"photos/" + zhang + "_0.GIF\"", browser.Html);
+            browser.Get("update.aspx?id=" + zhang);
+            browser.Post("btnDelete", "删除照片");
+            Assert.DoesNotContain("<option value=\"photos/", browser.Html);
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(_site.Web, "photos/" + zhang + "_0.GIF")));
+
+            browser.Get("default.aspx");
+            Assert.Contains("星期", browser.Html);
+            Assert.Contains("农历", browser.Html);
+            browser.Post("ddlFields", "[Name]", "tbSearchText", "张", "btnSearch", "搜索");
+            Assert.Equal(new[] { "张三" }, Names(browser));
+            browser.Post("ddlFields", "Birthday", "tbSearchText", "1990-5-1", "btnSearch", "搜索");
+            Assert.Equal(new[] { "张三" }, Names(browser));
+            browser.Post("ddlFields", "Birthday", "tbSearchText", "yesterday", "btnSearch", "搜索");
+            Assert.Contains("无效的日期格式!", browser.Html);
+            browser.Post("ddlFields", "Phone", "tbSearchText", "1392", "btnSearch", "搜索");
+            Assert.Equal(new[] { "张三", "李四" }.OrderBy(n => n), Names(browser).OrderBy(n => n));
+            browser.Post("ddlFields", "Job", "tbSearchText", "", "btnSearch", "搜索");
+            Assert.Contains("搜索内容不能为空!", browser.Html);
+            browser.Post("btnShowAll", "显示所有");
+            Assert.Equal(3, Names(browser).Length);
+            browser.Click("L");
+            Assert.Equal(new[] { "李四" }, Names(browser));
+            browser.Click("其他");
+            Assert.Equal(new[] { "Other" }, Names(browser));
+            browser.Click("所有");
+            browser.Post("__EVENTTARGET", "ddlGroup", "ddlGroup", "同事");
+            Assert.Equal(new[] { "Other", "李四" }.OrderBy(n => n), Names(browser).OrderBy(n => n));
+
+            browser.Get("default.aspx");
+            browser.Click("删除");
+            Assert.Equal(2, Names(browser).Length);
+            browser.Click("删除所有条目");
+            Assert.Empty(Names(browser));
+        }
+
+        [Fact]
+        public void ListPagesTenAtATime()
+        {
+            Browser browser = Browser.LoggedIn("Admin", "admin");
+            for (int i = 0; i < 11; i++)
+                AddContact(browser, "Page" + i.ToString("00"), "P", "Paging");
+            browser.Get("default.aspx");
+            Assert.Contains("共 2 页。", browser.Html);
+            Assert.Equal(10, Names(browser).Length);
+            browser.Click("2");
+            Assert.Equal(new[] { "Page10" }, Names(browser).Where(n => n.StartsWith("Page")));
+            browser.Click("删除所有条目");
+        }
+    }
+}
