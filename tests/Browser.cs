@@ -103,10 +103,10 @@ namespace Tests
             return Send(Url, "multipart/form-data; boundary=" + boundary, body.ToArray());
         }
 
-        // Clicks a link button or link that posts back, found by its text
-        public string Click(string text)
+        // Clicks a link button that posts back, found by its text, the first after the given text if any
+        public string Click(string text, string after = "")
         {
-            Match link = Regex.Match(Html, @"__doPostBack\((?:'|&#39;)([^'&]+)(?:'|&#39;)[^>]*>" + Regex.Escape(text) + "<");
+            Match link = Regex.Match(Html.Substring(Html.IndexOf(after)), @"__doPostBack\((?:'|&#39;)([^'&]+)(?:'|&#39;)[^>]*>" + Regex.Escape(text) + "<");
             Xunit.Assert.True(link.Success, "no link " + text);
             return Post("__EVENTTARGET", link.Groups[1].Value);
         }

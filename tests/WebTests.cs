@@ -151,5 +151,134 @@ namespace Tests
             Assert.Equal(new[] { "Page10" }, Names(browser).Where(n => n.StartsWith("Page")));
             browser.Click("删除所有条目");
         }
+
+        [Fact]
+        public void PublicBookAndImport()
+        {
+            Browser browser = Browser.LoggedIn("Guest", "guest");
+            AddContact(browser, "Shared", "S", "公开");
+            browser.Get("default.aspx");
+            browser.Click("公共通讯簿");
+            Assert.DoesNotContain(">Shared<", browser.Html);
+            browser.Click("导入我的通讯簿");
+            Assert.Contains(">Shared<", browser.Html);
+            browser.Click("我的通讯簿");
+            Assert.Contains(">Shared<", browser.Html);
+
+            Browser visitor = new Browser();
+            visitor.Get("default.aspx");
+            Assert.EndsWith("/login.aspx", visitor.Url);
+            _site.Sql("UPDATE Settings SET [Value]='1' WHERE [Key]='AllowPublic'");
+            visitor = new Browser();
+            visitor.Get("default.aspx");
+            Assert.Contains(">Shared<", visitor.Html);
+            Assert.Contains("href=\"login.aspx\"", visitor.Html);
+            Assert.DoesNotContain("AddItem.aspx", visitor.Html);
+            Assert.DoesNotContain(">删除<", visitor.Html);
+            Assert.Contains("为防止垃圾邮件，你必须在登录后才能发送邮件。", visitor.Get("email.aspx?mail=a@x.example"));
+            _site.Sql("UPDATE Settings SET [Value]='0' WHERE [Key]='AllowPublic'");
+        }
+
+        [Fact]
+        public void ExportToExcel()
+        {
+            Browser browser = Browser.LoggedIn("Admin", "admin");
+            browser.Get("UserAdminPage.aspx");
+            browser.Post("tbName", "Exporter", "tbEmail", "e@x.example", "tbUsername", "exporter", "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
+            browser = Browser.LoggedIn("exporter", "pw");
+            browser.Click("导出到 Excel");
+            Assert.Contains("没有导出任何数据！", browser.Html);
+            AddContact(browser, "Excel", "E", "Export");
+            browser.Get("default.aspx");
+            browser.Click("导出到 Excel");
+            Assert.EndsWith("/common/ContactBook.xls", browser.Url);
+            NPOI.SS.UserModel.ISheet sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(new System.IO.MemoryStream(browser.Body)).GetSheet("我的通讯簿");
+            Assert.Equal("Excel", sheet.GetRow(1).GetCell(0).StringCellValue);
+        }
+
+        [Fact]
+        public void SendEmail()
+        {
+            Browser browser = Admin();
+            browser.Get("email.aspx?mail=friend@x.example");
+            Assert.Contains("value=\"friend@x.example\"", browser.Html);
+            Assert.Contains("value=\"admin@localhost\"", browser.Html);
+            browser.Upload("attachment", "note.txt", Encoding.UTF8.GetBytes("attached note"), "tbSubject", "Hello", "tbBody", "mail body", "btnSend", "发送");
+            Assert.Contains("你的邮件已经发送成功!", browser.Html);
+            string mail = _site.Mails().Single(m => m.Contains("To: =?utf-8?Q?friend?= <friend@x.example>"));
+            Assert.Equal("attached note", Mime.Base64(Mime.Part(mail, "Content-Disposition: attachment")));
+
+            _site.Sql("UPDATE Settings SET [Value]='127.0.0.1:1' WHERE [Key]='SMTPAddress'");
+            browser.Get("email.aspx?mail=friend@x.example");
+            browser.Post("tbSubject", "Hello", "tbBody", "mail body", "btnSend", "发送");
+            Assert.Contains("你的邮件发送失败!", browser.Html);
+            _site.Sql("UPDATE Settings SET [Value]='127.0.0.1:" + (ContactBookSite.Port + 2) + "' WHERE [Key]='SMTPAddress'; UPDATE Settings SET [Value]='1' WHERE [Key]='SMTPAdminOnly'");
+            Assert.Contains("邮件发送功能目前仅对管理员开放。", Browser.LoggedIn("Guest", "guest").Get("email.aspx?mail=a@x.example"));
+            _site.Sql("UPDATE Settings SET [Value]='0' WHERE [Key]='SMTPAdminOnly'");
+        }
+
+        [Fact]
+        public void Profile()
+        {
+            Browser guest = Browser.LoggedIn("Guest", "guest");
+            Assert.Contains("你不能修改该用户的资料。", guest.Get("profile.aspx"));
+            Browser browser = Admin();
+            browser.Get("UserAdminPage.aspx");
+            browser.Post("tbName", "Dave", "tbEmail", "d@x.example", "tbUsername", "dave", "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
+            browser = Browser.LoggedIn("dave", "pw");
+            browser.Get("profile.aspx");
+            browser.Post("tbName", "David", "tbPassword", "wrong", "btnUpdate", "更新");
+            Assert.Contains("你提供的密码有错。", browser.Html);
+            browser.Post("tbName", "David", "tbPassword", "pw", "tbNewPassword", "new", "tbPasswordAgain", "new", "btnUpdate", "更新");
+            Assert.Contains("你的资料已经更新成功。", browser.Html);
+            Assert.Contains("用户: <strong>David</strong>", Browser.LoggedIn("dave", "new").Html);
+        }
+
+        [Fact]
+        public void UserAdmin()
+        {
+            Browser browser = Admin();
+            browser.Get("UserAdminPage.aspx");
+            browser.Post("tbName", "", "tbUsername", "x", "btnAddUser", "添加用户");
+            Assert.Contains("请输入用户的姓名。", browser.Html);
+            for (int i = 0; i < 10; i++)
+                browser.Post("tbName", "Many" + i, "tbEmail", "m@x.example", "tbUsername", "many" + i, "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
+            Assert.Contains("用户 <strong>many9</strong> 已经添加成功。", browser.Html);
+            Assert.Contains("<strong>1</strong>", browser.Html);
+            browser.Click("2");
+            Assert.Contains("<strong>2</strong>", browser.Html);
+            Assert.Contains("<td>Admin</td>", browser.Html);
+
+            browser.Get("UserAdminPage.aspx");
+            Assert.Matches(@"<td>many9</td>\s*<td>Many9</td>\s*<td>m@x.example</td>\s*<td>True</td>", browser.Html);
+            browser.Click("开通/禁用", "<td>many9</td>");
+            Assert.Matches(@"<td>many9</td>\s*<td>Many9</td>\s*<td>m@x.example</td>\s*<td>False</td>", browser.Html);
+            Assert.Contains("你的用户账号已被禁用或还未开通。", Browser.LoggedIn("many9", "pw").Html);
+            browser.Click("删除", "<td>many9</td>");
+            Assert.DoesNotContain("<td>many9</td>", browser.Html);
+            Assert.Contains("错误的用户名或登录密码", Browser.LoggedIn("many9", "pw").Html);
+            Browser guest = Browser.LoggedIn("Guest", "guest");
+            guest.Get("UserAdminPage.aspx");
+            Assert.EndsWith("/default.aspx", guest.Url);
+        }
+
+        [Fact]
+        public void Options()
+        {
+            Browser browser = Admin();
+            browser.Get("options.aspx");
+            Assert.Contains("系统当前版本: <strong>1.0.0</strong>", browser.Html);
+            browser.Post("btnCheckUpdate", "检查更新");
+            Assert.Contains("最新版本为<b>1.1.0</b>", browser.Html);
+            Assert.Contains("<b>不是最新</b>", browser.Html);
+            browser.Post("tbMaxPhotos", "5", "tbPublicAccount", "Nobody", "btnSave", "保存");
+            Assert.Contains("你输入的公开帐号不存在，请重新输入。", browser.Html);
+            browser.Post("tbMaxPhotos", "4", "tbPublicAccount", "Public", "btnSave", "保存");
+            Assert.Contains("你对系统选项的修改已经保存。", browser.Html);
+            Assert.Contains("value=\"4\"", browser.Get("options.aspx"));
+            Browser guest = Browser.LoggedIn("Guest", "guest");
+            guest.Get("options.aspx");
+            Assert.EndsWith("/default.aspx", guest.Url);
+        }
     }
 }
