@@ -249,6 +249,7 @@ namespace Tests
             Assert.Contains("<strong>2</strong>", browser.Html);
             Assert.Contains("<td>Admin</td>", browser.Html);
 
+            _site.Sql("UPDATE Users SET RegisterDate=datetime('now', '+1 day') WHERE Username='many9'");
             browser.Get("UserAdminPage.aspx");
             Assert.Matches(@"<td>many9</td>\s*<td>Many9</td>\s*<td>m@x.example</td>\s*<td>True</td>", browser.Html);
             browser.Click("开通/禁用", "<td>many9</td>");
