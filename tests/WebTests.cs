@@ -22,6 +22,14 @@ namespace Tests
             Assert.Contains("该信息已经成功添加到你的通讯簿中。", browser.Html);
         }
 
+        // Adds an enabled user with the password pw through UserAdminPage.aspx
+        static void AddUser(Browser admin, string username)
+        {
+            admin.Get("UserAdminPage.aspx");
+            admin.Post("tbName", "Name " + username, "tbEmail", username + "@x.example", "tbUsername", username, "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
+            Assert.Contains("用户 <strong>" + username + "</strong> 已经添加成功。", admin.Html);
+        }
+
         static string[] Names(Browser browser)
         {
             return Regex.Matches(browser.Html, @"detail\.aspx\?id=\d+"">([^<]+)<").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
@@ -182,10 +190,8 @@ namespace Tests
         [Fact]
         public void ExportToExcel()
         {
-            Browser browser = Browser.LoggedIn("Admin", "admin");
-            browser.Get("UserAdminPage.aspx");
-            browser.Post("tbName", "Exporter", "tbEmail", "e@x.example", "tbUsername", "exporter", "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
-            browser = Browser.LoggedIn("exporter", "pw");
+            AddUser(Admin(), "exporter");
+            Browser browser = Browser.LoggedIn("exporter", "pw");
             browser.Click("导出到 Excel");
             Assert.Contains("没有导出任何数据！", browser.Html);
             AddContact(browser, "Excel", "E", "Export");
@@ -222,10 +228,8 @@ namespace Tests
         {
             Browser guest = Browser.LoggedIn("Guest", "guest");
             Assert.Contains("你不能修改该用户的资料。", guest.Get("profile.aspx"));
-            Browser browser = Admin();
-            browser.Get("UserAdminPage.aspx");
-            browser.Post("tbName", "Dave", "tbEmail", "d@x.example", "tbUsername", "dave", "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
-            browser = Browser.LoggedIn("dave", "pw");
+            AddUser(Admin(), "dave");
+            Browser browser = Browser.LoggedIn("dave", "pw");
             browser.Get("profile.aspx");
             browser.Post("tbName", "David", "tbPassword", "wrong", "btnUpdate", "更新");
             Assert.Contains("你提供的密码有错。", browser.Html);
@@ -242,8 +246,7 @@ namespace Tests
             browser.Post("tbName", "", "tbUsername", "x", "btnAddUser", "添加用户");
             Assert.Contains("请输入用户的姓名。", browser.Html);
             for (int i = 0; i < 10; i++)
-                browser.Post("tbName", "Many" + i, "tbEmail", "m@x.example", "tbUsername", "many" + i, "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
-            Assert.Contains("用户 <strong>many9</strong> 已经添加成功。", browser.Html);
+                AddUser(browser, "many" + i);
             Assert.Contains("<strong>1</strong>", browser.Html);
             browser.Click("2");
             Assert.Contains("<strong>2</strong>", browser.Html);
@@ -251,9 +254,9 @@ namespace Tests
 
             _site.Sql("UPDATE Users SET RegisterDate=datetime('now', '+1 day') WHERE Username='many9'");
             browser.Get("UserAdminPage.aspx");
-            Assert.Matches(@"<td>many9</td>\s*<td>Many9</td>\s*<td>m@x.example</td>\s*<td>True</td>", browser.Html);
+            Assert.Matches(@"<td>many9</td>\s*<td>Name many9</td>\s*<td>many9@x.example</td>\s*<td>True</td>", browser.Html);
             browser.Click("开通/禁用", "<td>many9</td>");
-            Assert.Matches(@"<td>many9</td>\s*<td>Many9</td>\s*<td>m@x.example</td>\s*<td>False</td>", browser.Html);
+            Assert.Matches(@"<td>many9</td>\s*<td>Name many9</td>\s*<td>many9@x.example</td>\s*<td>False</td>", browser.Html);
             Assert.Contains("你的用户账号已被禁用或还未开通。", Browser.LoggedIn("many9", "pw").Html);
             browser.Click("删除", "<td>many9</td>");
             Assert.DoesNotContain("<td>many9</td>", browser.Html);
