@@ -10,7 +10,7 @@ namespace RalreLor.ContactBook
 	{
 		private static string[] WeekdayNames = new string[]{"星期日", "星期一", "星期二", "星期三", "星期四", "星期五", "星期六"};
 		private static string[] MonthNames = new string[]{"正", "二", "三", "四", "五", "六", "七", "八", "九", "十", "冬", "腊"};
-		private static string[] DayTens = new string[]{"初", "十", "廿", "三"};
+		private static string[] DayTens = new string[]{"初", "十", "廿"};
 		private static string[] DayUnits = new string[]{"十", "一", "二", "三", "四", "五", "六", "七", "八", "九"};
 
 		private DateTime _date;
