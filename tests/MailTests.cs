@@ -109,7 +109,7 @@ namespace Tests
             using (WebPeer web = new WebPeer())
             {
                 web.Files["pages/page.htm"] = "<html><head><link rel=\"stylesheet\" href=\"style.css\"><script src=\"/script.js\"></script></head>" +
-                    "<body background=\"back.gif\"><img src=\"image.gif\"><a href=\"other.htm\">other</a><form action=\"post.aspx\"></form></body></html>";
+                    "<body background=\"back.gif\"><p>Grüße Zoë €</p><img src=\"image.gif\"><a href=\"other.htm\">other</a><form action=\"post.aspx\"></form></body></html>";
                 web.Files["pages/style.css"] = "p { color: red }";
                 web.Files["script.js"] = "var x = 1;";
                 web.Files["pages/image.gif"] = "GIF89a";
@@ -121,6 +121,7 @@ namespace Tests
                 Assert.Equal(6, options.Log.Successes);
                 Assert.Equal(0, options.Log.Failures);
                 Assert.Contains("included script '" + web.Root + "script.js'", options.Log.Message);
+                Assert.Contains("<p>Grüße Zoë €</p>", msg.HTMLBody);
                 foreach (string reference in new[] { "href=\"cid:style", "src=\"cid:script", "background=\"cid:image", "src=\"cid:image",
                     "href=\"" + web.Root + "pages/other.htm\"", "action=\"" + web.Root + "pages/post.aspx\"" })
                     Assert.Contains(reference, msg.HTMLBody);

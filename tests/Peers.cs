@@ -94,6 +94,7 @@ namespace Tests
                     else if (!Files.TryGetValue(path, out body))
                         context.Response.StatusCode = 404;
                     byte[] bytes = Encoding.UTF8.GetBytes(body ?? "");
+                    context.Response.ContentType = "text/html";
                     context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     context.Response.Close();
                 }

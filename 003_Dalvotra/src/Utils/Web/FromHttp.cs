@@ -65,7 +65,7 @@ namespace Dalvotra.Utils.Web{
 		private static string ReadText(HttpWebResponse response){
 			using(response){
 				Encoding encoding=Encoding.Default;
-				if(response.CharacterSet!=null && response.CharacterSet.Length!=0)
+				if((response.ContentType+"").IndexOf("charset=",StringComparison.OrdinalIgnoreCase)>=0)
 					try{encoding=Encoding.GetEncoding(response.CharacterSet);}catch(ArgumentException){}
 				using(StreamReader reader=new StreamReader(response.GetResponseStream(),encoding))
 					return reader.ReadToEnd();
