@@ -44,7 +44,7 @@ namespace Tests
             Assert.Contains("错误的用户名或登录密码", browser.Html);
             browser.Post("btnRegister.x", "5", "btnRegister.y", "5");
             Assert.EndsWith("/common/register.aspx", browser.Url);
-            Assert.Contains("用户: <strong>Administrator</strong>", Admin().Html);
+            Assert.Contains("用户: <strong>Administrator</strong>", Browser.LoggedIn("admin", "admin").Html);
 
             _site.Sql("UPDATE Settings SET [Value]='0' WHERE [Key]='AllowUserLogon'");
             Assert.Contains("系统暂时关闭普通用户登录。", Browser.LoggedIn("Guest", "guest").Html);
@@ -68,6 +68,8 @@ namespace Tests
             Assert.Contains("你必须提供一致的密码，且不能为空。", browser.Html);
             browser.Post(user.Concat(new[] { "tbUsername", "1carol" }).ToArray());
             Assert.Contains("请输入有效的登录名。", browser.Html);
+            browser.Post(user.Concat(new[] { "tbUsername", "admin" }).ToArray());
+            Assert.Contains("系统已经存在相同的用户名。", browser.Html);
             browser.Post(user);
             Assert.Contains("用户 <strong>carol</strong> 已经注册成功，请返回登录页面登录你的通讯簿。", browser.Html);
             Assert.Contains(_site.Mails(), m => m.Contains("To: carol@x.example") && Mime.QuotedPrintable(Mime.Part(m, "text/plain")).Contains("登录名: carol\r\n密码: pw\r\n"));

@@ -1,9 +1,10 @@
 -- The contact book's database: schema and seed data. The start command and the tests build
--- App_Data/contactbook.db from this script with sqlite3 when the file is missing.
+-- App_Data/contactbook.db from this script with sqlite3 when the file is missing. Text that the code compares
+-- with = is case-blind (COLLATE NOCASE), as in Jet.
 CREATE TABLE Users (
   ID INTEGER PRIMARY KEY AUTOINCREMENT,
-  Username TEXT NOT NULL UNIQUE,
-  [Password] TEXT NOT NULL,
+  Username TEXT NOT NULL UNIQUE COLLATE NOCASE,
+  [Password] TEXT NOT NULL COLLATE NOCASE,
   [Type] INTEGER NOT NULL DEFAULT 1,
   [Name] TEXT DEFAULT '',
   Email TEXT DEFAULT '',
@@ -14,7 +15,7 @@ CREATE TABLE Users (
 CREATE TABLE ContactBook (
   ID INTEGER PRIMARY KEY AUTOINCREMENT,
   UserId INTEGER NOT NULL,
-  [Name] TEXT, [Group] TEXT, Nickname TEXT, [Index] TEXT,
+  [Name] TEXT, [Group] TEXT COLLATE NOCASE, Nickname TEXT, [Index] TEXT COLLATE NOCASE,
   Male BIT DEFAULT 1,
   Birthday DATETIME,
   Job TEXT, OfficePhone TEXT, HomePhone TEXT, MobilePhone TEXT, Address TEXT, Postcode TEXT,
@@ -26,7 +27,7 @@ CREATE TABLE ContactBook (
 
 CREATE TABLE Settings (
   ID INTEGER PRIMARY KEY AUTOINCREMENT,
-  [Key] TEXT NOT NULL,
+  [Key] TEXT NOT NULL COLLATE NOCASE,
   [Value] TEXT
 );
 
