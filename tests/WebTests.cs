@@ -211,10 +211,11 @@ namespace Tests
             browser.Get("email.aspx?mail=friend@x.example");
             Assert.Contains("value=\"friend@x.example\"", browser.Html);
             Assert.Contains("value=\"admin@localhost\"", browser.Html);
-            browser.Upload("attachment", "note.txt", Encoding.UTF8.GetBytes("attached note"), "tbSubject", "Hello", "tbBody", "mail body", "btnSend", "发送");
+            browser.Upload("attachment", "note.txt", Encoding.UTF8.GetBytes("attached note"), "tbSubject", "Hello", "tbBody", "<b>mail body</b>", "cbHtmlFormat", "on", "btnSend", "发送");
             Assert.Contains("你的邮件已经发送成功!", browser.Html);
             string mail = _site.Mails().Single(m => m.Contains("To: =?utf-8?Q?friend?= <friend@x.example>"));
             Assert.Equal("attached note", Mime.Base64(Mime.Part(mail, "Content-Disposition: attachment")));
+            Assert.Equal("<b>mail body</b>", Mime.QuotedPrintable(Mime.Part(mail, "text/html")));
 
             _site.Sql("UPDATE Settings SET [Value]='127.0.0.1:1' WHERE [Key]='SMTPAddress'");
             browser.Get("email.aspx?mail=friend@x.example");

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" Inherits="RalreLor.ContactBook.EmailPage" %>
+<%@ Page Language="C#" Inherits="RalreLor.ContactBook.EmailPage" ValidateRequest="false" %>
 <html>
 <head><meta http-equiv="Content-Type" content="text/html; charset=utf-8" /><title>我的通讯簿 - 发送邮件</title></head>
 <body>
