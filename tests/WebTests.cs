@@ -267,6 +267,9 @@ namespace Tests
             Browser guest = Browser.LoggedIn("Guest", "guest");
             guest.Get("UserAdminPage.aspx");
             Assert.EndsWith("/default.aspx", guest.Url);
+            guest.Html = browser.Html; guest.Url = browser.Url;
+            guest.Post("tbName", "Name sneak", "tbEmail", "sneak@x.example", "tbUsername", "sneak", "tbPassword", "pw", "tbPasswordAgain", "pw", "btnAddUser", "添加用户");
+            Assert.Contains("错误的用户名或登录密码", Browser.LoggedIn("sneak", "pw").Html);
         }
 
         [Fact]
@@ -282,10 +285,13 @@ namespace Tests
             Assert.Contains("你输入的公开帐号不存在，请重新输入。", browser.Html);
             browser.Post("tbMaxPhotos", "4", "tbPublicAccount", "Public", "btnSave", "保存");
             Assert.Contains("你对系统选项的修改已经保存。", browser.Html);
-            Assert.Contains("value=\"4\"", browser.Get("options.aspx"));
+            browser.Get("options.aspx");
             Browser guest = Browser.LoggedIn("Guest", "guest");
             guest.Get("options.aspx");
             Assert.EndsWith("/default.aspx", guest.Url);
+            guest.Html = browser.Html; guest.Url = browser.Url;
+            guest.Post("tbMaxPhotos", "9", "btnSave", "保存");
+            Assert.Contains("value=\"4\"", browser.Get("options.aspx"));
         }
     }
 }

@@ -57,11 +57,11 @@ namespace RalreLor.ContactBook
 		{
 			Users.Validate(this.Page, true);
 
+			if( !Users.IsInRole(Users.GetUsername(this.Page), Users.UserTypes.Administrator) )
+				Response.Redirect("default.aspx");
+
 			if (!this.Page.IsPostBack)
 			{
-				if( !Users.IsInRole(Users.GetUsername(this.Page), Users.UserTypes.Administrator) )
-					Response.Redirect("default.aspx");
-
 				BindDataGrid(0);
 				CheckUserCount();
             }

@@ -43,12 +43,11 @@ namespace RalreLor.ContactBook
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			Users.Validate(Page,true);		
+			//验证
+			if(!Users.IsInRole(Users.GetUsername(Page),Users.UserTypes.Administrator))
+				Response.Redirect("default.aspx");
 			if(!Page.IsPostBack)
 			{
-				//验证
-				if(!Users.IsInRole(Users.GetUsername(Page),Users.UserTypes.Administrator))
-					Response.Redirect("default.aspx");
-
 				// 兼容老版本
 				if(! Settings.HasKey("AllowPublic"))
 				{
