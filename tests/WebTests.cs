@@ -199,7 +199,8 @@ namespace Tests
             AddContact(browser, "Excel", "E", "Export");
             browser.Get("default.aspx");
             browser.Click("导出到 Excel");
-            Assert.EndsWith("/common/ContactBook.xls", browser.Url);
+            Assert.Equal("application/vnd.ms-excel", browser.ContentType);
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(_site.Web, "common/ContactBook.xls")));
             NPOI.SS.UserModel.ISheet sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(new System.IO.MemoryStream(browser.Body)).GetSheet("我的通讯簿");
             Assert.Equal("Excel", sheet.GetRow(1).GetCell(0).StringCellValue);
         }

@@ -128,6 +128,7 @@ namespace RalreLor.ContactBook
 			}
 			catch(Exception)
 			{
+				result = -1;
 			}
 			
 			cmd.Connection.Close();

@@ -127,7 +127,7 @@ namespace RalreLor.ContactBook
         private void btnExport_Click(object sender, EventArgs e)
         {
             string templatePath = Server.MapPath("common/ContactBookTemplate.xls");
-            string exportPath = Server.MapPath("common/ContactBook.xls");
+            string exportPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".xls");
             if(File.Exists(templatePath))
             {
                 bool copied = false;
@@ -138,15 +138,22 @@ namespace RalreLor.ContactBook
                 }
                 catch(IOException)
                 {
-                    // ignore exception
+                    lblMessage.Text = "<font color=\"Red\">无法创建导出文件！</font>";
                 }
                 if(copied)
                 {
                     int u = GetUserId();
 
                     int count = ContactBook.ExportToExcel(u, exportPath, "我的通讯簿$");
+                    byte[] workbook = File.ReadAllBytes(exportPath);
+                    File.Delete(exportPath);
                     if(count > 0)
-                        Response.Redirect("common/ContactBook.xls");
+                    {
+                        Response.ContentType = "application/vnd.ms-excel";
+                        Response.AddHeader("Content-Disposition", "attachment; filename=ContactBook.xls");
+                        Response.BinaryWrite(workbook);
+                        Response.End();
+                    }
                     else
                         lblMessage.Text = "<font color=\"Red\">没有导出任何数据！</font>";
                 }
