@@ -45,6 +45,9 @@ namespace Tests
             browser.Post("btnRegister.x", "5", "btnRegister.y", "5");
             Assert.EndsWith("/common/register.aspx", browser.Url);
             Assert.Contains("用户: <strong>Administrator</strong>", Browser.LoggedIn("admin", "admin").Html);
+            _site.Sql("UPDATE Users SET [Name]='<i>Guest</i>' WHERE Username='Guest'");
+            Assert.Contains("用户: <strong>&lt;i&gt;Guest&lt;/i&gt;</strong>", Browser.LoggedIn("Guest", "guest").Html);
+            _site.Sql("UPDATE Users SET [Name]='Guest' WHERE Username='Guest'");
 
             _site.Sql("UPDATE Settings SET [Value]='0' WHERE [Key]='AllowUserLogon'");
             Assert.Contains("系统暂时关闭普通用户登录。", Browser.LoggedIn("Guest", "guest").Html);

@@ -266,7 +266,7 @@ namespace RalreLor.ContactBook
                     string lbl_user = user_dt.Rows[0]["Name"].ToString();
                     if (lbl_user.Length == 0)
                         lbl_user = user_dt.Rows[0]["Username"].ToString();
-                    lblUser.Text = "用户: " + "<strong>" + lbl_user + "</strong>" + ", " + today;
+                    lblUser.Text = "用户: " + "<strong>" + Server.HtmlEncode(lbl_user) + "</strong>" + ", " + today;
                 }
 
                 // Init Query groups

@@ -10,7 +10,7 @@
 <asp:DataGrid ID="dgUsers" runat="server" AutoGenerateColumns="false" PageSize="10" CellPadding="3">
 <Columns>
 <asp:BoundColumn HeaderText="登录名" DataField="Username" />
-<asp:BoundColumn HeaderText="姓名" DataField="Name" />
+<asp:TemplateColumn HeaderText="姓名"><ItemTemplate><%# Server.HtmlEncode(DataBinder.Eval(Container.DataItem, "Name").ToString()) %></ItemTemplate></asp:TemplateColumn>
 <asp:BoundColumn HeaderText="电子邮箱" DataField="Email" />
 <asp:BoundColumn HeaderText="已开通" DataField="Enabled" />
 <asp:BoundColumn HeaderText="注册日期" DataField="RegisterDate" />
