@@ -71,6 +71,8 @@ namespace Tests
             Assert.Contains("你必须提供一致的密码，且不能为空。", browser.Html);
             browser.Post(user.Concat(new[] { "tbUsername", "1carol" }).ToArray());
             Assert.Contains("请输入有效的登录名。", browser.Html);
+            browser.Post(user.Concat(new[] { "tbUsername", new string('c', 30) + "!" }).ToArray());
+            Assert.Contains("请输入有效的登录名。", browser.Html);
             browser.Post(user.Concat(new[] { "tbUsername", "admin" }).ToArray());
             Assert.Contains("系统已经存在相同的用户名。", browser.Html);
             browser.Post(user);

@@ -218,7 +218,7 @@ namespace RalreLor.ContactBook
 		public static bool IsValidUsername(string name)
 		{
 			string pattern;
-			pattern = @"^[A-Za-z]\w*(\.?\w+)*$";
+			pattern = @"^[A-Za-z]\w*(\.\w+)*$";
 			return Regex.IsMatch(name, pattern, RegexOptions.Singleline);
 		}
 
