@@ -56,6 +56,14 @@ namespace Tests
             Assert.Contains("你的用户账号已被禁用或还未开通。", disabled.Html);
             Assert.Contains("images/login_button_disabled.gif", disabled.Html);
             _site.Sql("UPDATE Users SET Enabled=1 WHERE Username='Public'");
+
+            browser.Get("login.aspx");
+            string db = System.IO.Path.Combine(_site.Web, "App_Data/contactbook.db");
+            System.IO.File.Move(db, db + ".away");
+            browser.Post("tbUsername", "Admin", "tbPassword", "admin", "btnLogon.x", "5", "btnLogon.y", "5");
+            System.IO.File.Move(db + ".away", db);
+            Assert.Contains("打开数据库。", browser.Html);
+            Assert.DoesNotContain("contactbook.db", browser.Html);
         }
 
         [Fact]

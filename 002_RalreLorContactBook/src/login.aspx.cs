@@ -40,8 +40,7 @@ namespace RalreLor.ContactBook
             if(con == null)
             {
                 Response.Flush();
-                string info = "无法使用指定的连接字符串 <strong>\"" + DataHandler.ConnectionString + 
-                    "\"</strong> 打开数据库。请检查数据库路径是否正确(数据库路径在 Web.config 文件中设置)。";
+                string info = "无法使用指定的连接字符串打开数据库。请检查数据库路径是否正确(数据库路径在 Web.config 文件中设置)。";
                     
                 Response.Write("<font size=\"2\" face=\"Verdana\">" + info + "</font>");
                 Response.End();
