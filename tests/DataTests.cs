@@ -120,7 +120,7 @@ namespace Tests
         {
             for (int i = 0; i < 25; i++)
                 Settings.Add("Key" + i.ToString("00"), "" + i);
-            OleDbDataPaging paging = new OleDbDataPaging("Settings", "*", "ID", "[Key] LIKE 'Key%'", "[Key]");
+            OleDbDataPaging paging = new OleDbDataPaging("Settings", "*", "ID", "[Key] LIKE 'Key1%' OR [Key] LIKE 'Key0%' OR [Key] LIKE 'Key2%'", "[Key]");
             DataTable page = paging.GetDataPage(1, 10);
             Assert.Equal(3, page.ExtendedProperties["PageCount"]);
             Assert.Equal(25, page.ExtendedProperties["RecordCount"]);

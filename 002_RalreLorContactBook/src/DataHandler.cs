@@ -81,7 +81,7 @@ namespace RalreLor.ContactBook
 				ret = comm.ExecuteNonQuery();
 			}catch( Exception ex ){
 				_errorMessage = ex.Message;
-				ret = 0;
+				ret = -1;
 			}
 			conn.Close();
 			return ret;
@@ -97,7 +97,7 @@ namespace RalreLor.ContactBook
 				ret = comm.ExecuteNonQuery();
 			}catch( Exception ex ){
 				_errorMessage = ex.Message;
-				ret = 0;
+				ret = -1;
 			}
 			conn.Close();
 			return ret;
@@ -148,6 +148,7 @@ namespace RalreLor.ContactBook
 				da.Fill(dt);
 			}catch( Exception ex){
 				_errorMessage = ex.Message;
+				dt = null;
 			}
 			conn.Close();
 			return dt;
@@ -164,6 +165,7 @@ namespace RalreLor.ContactBook
 				da.Fill(dt);
 			}catch( Exception ex){
 				_errorMessage = ex.Message;
+				dt = null;
 			}
 			conn.Close();
 			return dt;

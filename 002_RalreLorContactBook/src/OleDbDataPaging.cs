@@ -25,7 +25,7 @@ namespace RalreLor.ContactBook
         //            [FILTER] [SORT]
         //        )  
         //        AS TAB_OUT INNER JOIN [Table] 
-        //        ON TAB_OUT.PK_OUT = [Table].[PK]
+        //        ON TAB_OUT.PK_OUT = [Table].[PK] [SORT]
         // Else query strings are:
         //     SELECT [Column,...] FROM [Table] WHERE [PK] IN 
         //        ( SELECT TOP [Page Size] [PK] AS PK_OUT FROM [Table] WHERE [PK] NOT IN 
@@ -87,17 +87,17 @@ namespace RalreLor.ContactBook
                 string pk_in = @"SELECT TOP {0} [{1}] FROM [{2}]" + (IsEmptyString(_filter) ? "" : (" WHERE " + _filter)) + (IsEmptyString(_sort) ? "" : (" ORDER BY " + _sort));
                 pk_in = string.Format(pk_in, startRow - 1, _PK, _table);
 
-                string pk_out = "SELECT TOP {0} [{1}] AS PK_OUT FROM [{2}] WHERE [{1}] NOT IN \n({3})\n" + (IsEmptyString(_filter) ? "" : (" AND " + _filter)) + (IsEmptyString(_sort) ? "" : (" ORDER BY " + _sort));
+                string pk_out = "SELECT TOP {0} [{1}] AS PK_OUT FROM [{2}] WHERE [{1}] NOT IN \n({3})\n" + (IsEmptyString(_filter) ? "" : (" AND (" + _filter + ")")) + (IsEmptyString(_sort) ? "" : (" ORDER BY " + _sort));
                 pk_out = string.Format(pk_out, pageSize, _PK, _table, pk_in);
 
                 if(jointSql)
                 {
-                    string strSqlBase = "SELECT {0} FROM \n({1})\n AS TAB_OUT INNER JOIN [{2}] ON TAB_OUT.PK_OUT = [{2}].[{3}]";
+                    string strSqlBase = "SELECT {0} FROM \n({1})\n AS TAB_OUT INNER JOIN [{2}] ON TAB_OUT.PK_OUT = [{2}].[{3}]" + (IsEmptyString(_sort) ? "" : (" ORDER BY " + _sort));
                     strSql = string.Format(strSqlBase, _columns, pk_out, _table, _PK);
                 }
                 else
                 {
-                    string strSqlBase = "SELECT {0} FROM [{1}] WHERE [{2}] IN \n({3})\n" + (IsEmptyString(_filter) ? "" : (" AND " + _filter)) + (IsEmptyString(_sort) ? "" : (" ORDER BY " + _sort));
+                    string strSqlBase = "SELECT {0} FROM [{1}] WHERE [{2}] IN \n({3})\n" + (IsEmptyString(_filter) ? "" : (" AND (" + _filter + ")")) + (IsEmptyString(_sort) ? "" : (" ORDER BY " + _sort));
                     strSql = string.Format(strSqlBase, _columns, _table, _PK, pk_out);
                 }
             }
@@ -144,6 +144,8 @@ namespace RalreLor.ContactBook
                 startRow = pageIndex * pageSize + 1;
 				sql = GetPagedQuerySql(startRow, pageSize, _usingJointSql);
 				dtPagedData = DataHandler.QueryDataTable(sql);
+				if (dtPagedData == null)
+					ThrowException("你指定的查询参数有误。");
 				ApplyExtendedProperties(dtPagedData, pageIndex, pageSize, pageCount, recordCount, sql);
 			}
 
