@@ -115,8 +115,9 @@ namespace Tests
             Assert.EndsWith("/update.aspx?id=" + zhang, browser.Url);
 
             Assert.Contains("value=\"139" + "张三".Length + "\"", browser.Html);
-            browser.Post("tbNickname", "小张", "tbBirthday", "1990-5-1", "btnUpdate", "更新");
+            browser.Post("tbNickname", "小张", "tbBirthday", "1990-5-1", "tbComment", "a & b", "btnUpdate", "更新");
             Assert.Contains("该通讯簿条目已经成功更新。", browser.Html);
+            Assert.Contains("<option selected=\"selected\" value=\"朋友\">", browser.Html);
             browser.Upload("photo", "me.txt", new byte[] { 1 }, "btnUpload", "上传照片");
             Assert.DoesNotContain("<option value=\"photos/", browser.Html);
             browser.Upload("photo", "me.gif", Encoding.ASCII.GetBytes("GIF89a"), "btnUpload", "上传照片");
@@ -127,6 +128,7 @@ namespace Tests
             Assert.Contains("<td>1990/5/1</td>", browser.Html);
             Assert.Contains("<img src=\"photos/" + zhang + "_0.GIF\"", browser.Html);
             browser.Get("update.aspx?id=" + zhang);
+            Assert.Contains("a &amp; b</textarea>", browser.Html);
             browser.Post("btnDelete", "删除照片");
             Assert.DoesNotContain("<option value=\"photos/", browser.Html);
             Assert.False(System.IO.File.Exists(System.IO.Path.Combine(_site.Web, "photos/" + zhang + "_0.GIF")));

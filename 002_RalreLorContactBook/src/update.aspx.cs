@@ -113,6 +113,7 @@ namespace RalreLor.ContactBook
 				lblMessage.Text="<font color=\"red\">姓名和分组均不能为空。</font>";
 
 			InitGroups();
+			SelectItemByValue(ddlGroup, group);
 		}
 
 		private void btnUpload_Click(object sender, System.Web.UI.WebControls.CommandEventArgs e)
@@ -220,7 +221,7 @@ namespace RalreLor.ContactBook
 				tbIM_Skype.Text= dt.Rows[0]["IM_Skype"].ToString();
 				tbEmail.Text= dt.Rows[0]["Email"].ToString();
 				tbHomepage.Text= dt.Rows[0]["Homepage"].ToString();
-				tbComment.Text= dt.Rows[0]["Comment"].ToString();
+				tbComment.Text= Server.HtmlDecode(dt.Rows[0]["Comment"].ToString());
 				cbLunarDate.Checked=(bool)dt.Rows[0]["IsLunarDate"];
 			}
 		}
