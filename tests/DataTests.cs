@@ -63,6 +63,7 @@ namespace Tests
             Assert.Equal(new[] { "Li", "Zhang San" }, ContactBook.GetPrivateBook(guest).Rows.Cast<DataRow>().Select(r => (string)r["Name"]));
             Assert.Equal(new[] { "Family", "Work" }, ContactBook.GetGroups(guest).Rows.Cast<DataRow>().Select(r => (string)r["Group"]).OrderBy(g => g));
             Assert.Single(ContactBook.SearchBook("Name", "San").Rows);
+            Assert.Equal("Li", ContactBook.GetBookByIndex('L').Rows.Cast<DataRow>().Single()["Name"]);
             Assert.True(ContactBook.BelongToContactBook(guest, id));
             Assert.False(ContactBook.BelongToContactBook(admin, id));
             Assert.True(ContactBook.Delete(id));

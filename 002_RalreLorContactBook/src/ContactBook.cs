@@ -105,7 +105,7 @@ namespace RalreLor.ContactBook
 		public static DataTable GetBookByIndex(char index)
 		{
 			OleDbCommand comm = new OleDbCommand();
-			comm.CommandText = "SELECT * FROM ContactBook WHERE Index=? ORDER BY [Name]";
+			comm.CommandText = "SELECT * FROM ContactBook WHERE [Index]=? ORDER BY [Name]";
 			comm.Parameters.Add("@p1", index + "");
             return DataHandler.QueryDataTable(comm);
 		}
