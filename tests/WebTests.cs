@@ -252,6 +252,8 @@ namespace Tests
             browser.Get("profile.aspx");
             browser.Post("tbName", "David", "tbPassword", "wrong", "btnUpdate", "更新");
             Assert.Contains("你提供的密码有错。", browser.Html);
+            browser.Post("tbName", "David", "tbPassword", "pw", "tbNewPassword", "new", "tbPasswordAgain", "other", "btnUpdate", "更新");
+            Assert.Contains("你必须提供一致的密码，且不能为空。", browser.Html);
             browser.Post("tbName", "David", "tbPassword", "pw", "tbNewPassword", "new", "tbPasswordAgain", "new", "btnUpdate", "更新");
             Assert.Contains("你的资料已经更新成功。", browser.Html);
             Assert.Contains("用户: <strong>David</strong>", Browser.LoggedIn("dave", "new").Html);

@@ -81,14 +81,13 @@ namespace RalreLor.ContactBook
 				{
 					if(Users.Update(uid, name,tbEmail.Text.Trim(),true))
 					{
+						lblMessage.Text = "你的资料已经更新成功。";
 						if(new_password.Length > 0 && new_password.Equals(password_again)) 
 						{
 							Users.SetPassword(uid,new_password);
 						}
-						else
+						else if(!new_password.Equals(password_again))
 							lblMessage.Text="<font color=\"red\">你必须提供一致的密码，且不能为空。</font>";
-							
-						lblMessage.Text = "你的资料已经更新成功。";
 					}
 					else
 						lblMessage.Text="<font color=\"red\">更新用户资料失败。</font>";
