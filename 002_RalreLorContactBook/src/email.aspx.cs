@@ -76,7 +76,8 @@ namespace RalreLor.ContactBook
 			
 			string[] dests = tbTo.Text.Trim().Split(';');
 			for (int i = 0; i < dests.Length; i++) 
-			    message.To.Add(dests[i].Trim(), dests[i].Split('@')[0].Trim());
+			    if (dests[i].Trim().Length > 0)
+			        message.To.Add(dests[i].Trim(), dests[i].Split('@')[0].Trim());
 			
 			// Upload file
             HttpPostedFile Attachment = Request.Files["attachment"];
@@ -95,9 +96,9 @@ namespace RalreLor.ContactBook
                 file_name = file_name.Replace(":", "");
                 file_name = file_name.Replace("/", "");
                 file_name = file_name.Replace(" ", "_");
-                file_name = file_name + ext;
+                file_name = file_name + "_" + Guid.NewGuid().ToString("N") + ext;
 
-                file_name = Server.MapPath(file_name);
+                file_name = Path.Combine(Path.GetTempPath(), file_name);
                 Attachment.SaveAs(file_name);
 
                 message.Attachments.Add(file_name);
