@@ -81,9 +81,6 @@ namespace RalreLor.ContactBook
 		
 		private void btnSave_Click(Object sender, System.EventArgs e)
 		{
-			int maxUsers = int.Parse(tbMaxUsers.Text.Trim());
-			int maxItems = int.Parse(tbMaxItems.Text.Trim()); 
-			int maxPhotos = int.Parse(tbMaxPhotos.Text.Trim());
 			int bAllowUserLogon = cbAllowUserLogon.Checked ? 1:0;
 			int bAllowRegistration = cbAllowRegistration.Checked ? 1:0;
 			int bEmailNotification = cbEmailNotification.Checked ? 1:0;
@@ -93,6 +90,9 @@ namespace RalreLor.ContactBook
 			
 			try
 			{
+				int maxUsers = int.Parse(tbMaxUsers.Text.Trim());
+				int maxItems = int.Parse(tbMaxItems.Text.Trim()); 
+				int maxPhotos = int.Parse(tbMaxPhotos.Text.Trim());
 				Settings.SetValue("AllowUserLogon",bAllowUserLogon.ToString());
 				Settings.SetValue("AllowRegistration",bAllowRegistration.ToString());
 				Settings.SetValue("EmailNotification",bEmailNotification.ToString());
@@ -171,10 +171,10 @@ namespace RalreLor.ContactBook
 			string[] currentArray = currentVerion.Split('.');
 			string[] updateArray = updateVersion.Split('.');
 
-			for(int i=0;i<currentArray.Length;i++)
+			for(int i=0;i<Math.Max(currentArray.Length,updateArray.Length);i++)
 			{
-				int intCur = int.Parse(currentArray[i]);
-				int intUp = int.Parse(updateArray[i]);
+				int intCur = i<currentArray.Length ? int.Parse(currentArray[i]) : 0;
+				int intUp = i<updateArray.Length ? int.Parse(updateArray[i]) : 0;
 
 				if( intCur < intUp )
 					return false;
