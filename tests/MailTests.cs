@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Dalvotra.Smtp_mailer;
 using Xunit;
@@ -32,8 +33,11 @@ namespace Tests
             msg.Body = "plain body, ümlaut";
             msg.HTMLBody = "<p>html body</p>";
             msg.Attachments.Add(file);
+            msg.Includes.Add("inc", file);
             string raw = Raw(msg);
             Assert.Contains("Content-Type: Multipart/Mixed", raw);
+            Assert.Contains("MIME-Version: 1.0\r\n", raw);
+            Assert.Single(Regex.Matches(Raw(msg), "Content-ID: <inc>").Cast<Match>());
             Assert.Equal("plain body, ümlaut", Mime.QuotedPrintable(Mime.Part(raw, "text/plain;\r\n\tcharset")));
             Assert.Equal("<p>html body</p>", Mime.QuotedPrintable(Mime.Part(raw, "text/html")));
             string attachment = Mime.Part(raw, "filename=\"" + Path.GetFileName(file) + "\"");
@@ -81,9 +85,12 @@ namespace Tests
             {
                 MailMessage.SMTPSender.SMTPServer = "127.0.0.1";
                 MailMessage.SMTPSender.SMTPServerPort = peer.Port;
-                Message().SendTo(new[] { "one@host.example", "two@host.example" });
+                MailMessage msg = Message();
+                msg.Attachments.Add(Path.GetTempFileName());
+                msg.SendTo(new[] { "one@host.example", "two@host.example" });
                 Assert.Equal(2, peer.Messages.Count);
                 Assert.Contains("To: two@host.example", peer.Messages[1]);
+                Assert.Single(Regex.Matches(peer.Messages[1], "Content-Disposition: attachment").Cast<Match>());
                 Message().SendMeAsync();
                 for (int i = 0; i < 100 && peer.Messages.Count < 3; i++) Thread.Sleep(50);
                 Assert.Equal(3, peer.Messages.Count);

@@ -135,17 +135,21 @@ namespace Dalvotra.Smtp_mailer
 			
 			mimeHeaders.AppendFormat("X-Mailer: {0}\r\n", Mailer);
 			mimeHeaders.AppendFormat("X-Priority: {0}\r\n", (int)this.Priority);
-			mimeHeaders.AppendFormat("MIME-Version: {0}\r\n", 1.0);
+			mimeHeaders.AppendFormat("MIME-Version: {0}\r\n", "1.0");
 			
+			// Each build works on copies of what was read, so building again, or on two threads at
+			// once, adds nothing to them.
+			Hashtable preReadAttachments = (Hashtable)_PreReadAttachments.Clone();
+			Hashtable preReadIncludes = (Hashtable)_PreReadIncludes.Clone();
 			foreach(string fileName in Attachments)
 			{
 				string preferredKey = fileName.Substring(fileName.LastIndexOfAny(new Char[]{'\\', '/'}) + 1);
 				byte[] encodedAttachment;
 				using(FileStream attachmentStream = System.IO.File.OpenRead(fileName))
 					encodedAttachment = Base64.Encode(attachmentStream, true);
-				while(_PreReadAttachments.ContainsKey(preferredKey))
+				while(preReadAttachments.ContainsKey(preferredKey))
 						preferredKey = "_" + preferredKey;
-				_PreReadAttachments.Add(preferredKey, encodedAttachment);
+				preReadAttachments.Add(preferredKey, encodedAttachment);
 			}
 
 			foreach(String[] includefile in Includes)
@@ -153,18 +157,18 @@ namespace Dalvotra.Smtp_mailer
 				string fileName = includefile[1];
 				string includeKey = includefile[0];
 
-				string nameOnly = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+				string nameOnly = fileName.Substring(fileName.LastIndexOfAny(new Char[]{'\\', '/'}) + 1);
 				byte[] encodedAttachment;
 				using(Stream attachmentStream = System.IO.File.OpenRead(fileName))
 					encodedAttachment = Base64.Encode(attachmentStream, true);
-				_PreReadIncludes[new string[]{includeKey, nameOnly}] = encodedAttachment;
+				preReadIncludes[new string[]{includeKey, nameOnly}] = encodedAttachment;
 			}
 
-			if(_PreReadAttachments.Keys.Count > 0)
+			if(preReadAttachments.Keys.Count > 0)
 			{
 				mimeTree.ContentType = "Multipart/Mixed";
 				mimeTree.TransportEncoding = EncodingType.Multipart;
-				foreach(DictionaryEntry f in _PreReadAttachments)
+				foreach(DictionaryEntry f in preReadAttachments)
 				{
 					string nameOnly = (string)f.Key;
 					string extension = nameOnly.Substring(nameOnly.LastIndexOf(".") + 1);
@@ -181,12 +185,12 @@ namespace Dalvotra.Smtp_mailer
 				mimeTree = mimeTree.addMimeChild();
 			}
 			
-			if(_PreReadIncludes.Keys.Count > 0)
+			if(preReadIncludes.Keys.Count > 0)
 			{
 				mimeTree.ContentType = "Multipart/related";
 				mimeTree.ContentTypeDescription.Add("type", "multipart/alternative");
 				mimeTree.TransportEncoding = EncodingType.Multipart;
-				foreach(DictionaryEntry f in _PreReadIncludes)
+				foreach(DictionaryEntry f in preReadIncludes)
 				{
 					string extension = "";
 					string nameOnly = ((string[])f.Key)[1];
