@@ -115,8 +115,8 @@ namespace Tests
         {
             using (WebPeer web = new WebPeer())
             {
-                web.Files["pages/page.htm"] = "<html><head><link rel=\"stylesheet\" href=\"style.css\"><script src=\"/script.js\"></script></head>" +
-                    "<body background=\"back.gif\"><p>Grüße Zoë €</p><img src=\"image.gif\"><a href=\"other.htm\">other</a><form action=\"post.aspx\"></form></body></html>";
+                web.Files["pages/page.htm"] = "<html><head><link rel=\"stylesheet\" href=\"style.css\"><script>var y = 2;</script><script src=\"/script.js\"></script></head>" +
+                    "<body background=\"back.gif\"><p>Grüße Zoë €</p><img src=\"image.gif\"><a href=\"other.htm\">other</a><form></form><form action=\"post.aspx\"></form></body></html>";
                 web.Files["pages/style.css"] = "p { color: red }";
                 web.Files["script.js"] = "var x = 1;";
                 web.Files["pages/image.gif"] = "GIF89a";

@@ -674,7 +674,7 @@ namespace Dalvotra.Smtp_mailer
 					string cssURL = "";
 					try
 					{
-						if (css.href.Length == 0) return;
+						if (css.href.Length == 0) continue;
 						cssURL = MakeAbsoluteURL(baseURL,css.href);
 						
 						string cssKey = "style" + idGen.GetNextID().ToString();
@@ -701,7 +701,7 @@ namespace Dalvotra.Smtp_mailer
 					string scriptURL = "";
 					try
 					{
-						if (scriptFile.src.Length == 0) return;
+						if (scriptFile.src.Length == 0) continue;
 						scriptURL = MakeAbsoluteURL(baseURL,scriptFile.src);
 						
 						string scriptKey = "script" + idGen.GetNextID().ToString();
@@ -728,7 +728,7 @@ namespace Dalvotra.Smtp_mailer
 					string previous = "";
 					try
 					{
-						if (link.href.Length == 0) return;
+						if (link.href.Length == 0) continue;
 						previous = link.href;
 						linkURL = MakeAbsoluteURL(baseURL,previous);
 						link.href = linkURL;
@@ -749,7 +749,7 @@ namespace Dalvotra.Smtp_mailer
 					string previous = "";
 					try
 					{
-						if (form.action.Length == 0) return;
+						if (form.action.Length == 0) continue;
 						previous = form.action;
 						destinationURL = MakeAbsoluteURL(baseURL,form.action);
 						form.action = destinationURL;
@@ -827,7 +827,7 @@ namespace Dalvotra.Smtp_mailer
 					string absoluteURL = "";
 					try
 					{
-						if (image.src.Length == 0) return;
+						if (image.src.Length == 0) continue;
 						absoluteURL = MakeAbsoluteURL(baseURL,image.src);
 						string imageKey = "image"+idGen.GetNextID().ToString();
 						
