@@ -282,14 +282,14 @@ namespace Dalvotra.Smtp_mailer
 				dateIn.Minute.ToString().PadLeft(2,'0'),
 				dateIn.Second.ToString().PadLeft(2,'0')
 				);
-			sTime.AppendFormat(" {0}", GetUniversalTimeOffset());
+			sTime.AppendFormat(" {0}", GetUniversalTimeOffset(dateIn));
 			return sTime.ToString();
 		}
 
-		private string GetUniversalTimeOffset()
+		private string GetUniversalTimeOffset(DateTime dateIn)
 		{
 			StringBuilder sOffset = new StringBuilder();
-			TimeSpan ts = TimeZone.CurrentTimeZone.GetUtcOffset(System.DateTime.Now);
+			TimeSpan ts = TimeZone.CurrentTimeZone.GetUtcOffset(dateIn);
 			int hours = Math.Abs(ts.Hours);
 			int minutes = Math.Abs(ts.Minutes);
 			sOffset.AppendFormat("{0}{1}{2}",
