@@ -71,6 +71,8 @@ namespace Tests
             using (SmtpPeer peer = new SmtpPeer { Password = "right", RefusePrefix = "RCPT TO: <unknown" })
             {
                 Assert.Throws<MailSenderException>(() => Message().SendMe("127.0.0.1", peer.Port, MailSenderAuthenticationMethod.BasicAuthentication, "user", "wrong"));
+                for (int i = 0; i < 20 && peer.Closed == 0; i++) Thread.Sleep(50);
+                Assert.Equal(1, peer.Closed);
                 MailMessage msg = Message();
                 msg.To.Add("unknown@host.example");
                 Assert.Throws<MailSenderException>(() => msg.SendMe("127.0.0.1", peer.Port));

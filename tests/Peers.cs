@@ -17,6 +17,7 @@ namespace Tests
         public readonly List<string> Messages = new List<string>();
         public string RefusePrefix = "\0";
         public string Password;
+        public int Closed;
 
         public SmtpPeer()
         {
@@ -58,6 +59,7 @@ namespace Tests
                 writer.WriteLine(reply);
                 last = line;
             }
+            Closed++;
         }
 
         public void Dispose() { _listener.Stop(); }

@@ -37,68 +37,72 @@ namespace Dalvotra.Smtp_mailer {
 			s.LingerState = new LingerOption(true, 1);
 
 			try {
-				s.Connect(new IPEndPoint(SMTPServerIP, SMTPServerPort));
-			} catch (Exception ex) {
-				throw new MailSenderException("Tcp error connecting to server", ex); 
-			}
-			// Each command must get its reply checked before the next one is sent, since every
-			// reply is read as a single block.
-			if (!check(s.GetStream(), "220")) throw new MailSenderException("SMTP error trying to connect server, Log:\r\n" + LogBuilder.ToString(), null);
-			WriteBuffer(s.GetStream(), "HELO " + Environment.MachineName);
-			if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused, Log:\r\n" + LogBuilder.ToString(), null);
+				try {
+					s.Connect(new IPEndPoint(SMTPServerIP, SMTPServerPort));
+				} catch (Exception ex) {
+					throw new MailSenderException("Tcp error connecting to server", ex); 
+				}
+				// Each command must get its reply checked before the next one is sent, since every
+				// reply is read as a single block.
+				if (!check(s.GetStream(), "220")) throw new MailSenderException("SMTP error trying to connect server, Log:\r\n" + LogBuilder.ToString(), null);
+				WriteBuffer(s.GetStream(), "HELO " + Environment.MachineName);
+				if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused, Log:\r\n" + LogBuilder.ToString(), null);
 
-			switch (AuthenticationMethod) {
-				case MailSenderAuthenticationMethod.BasicAuthentication:
-					// The user name goes Base64-encoded on the AUTH LOGIN line; the server must
-					// answer 334 to ask for the password.
-					WriteBuffer(s.GetStream(), "AUTH LOGIN " + Encoding.ASCII.GetString(Base64.Encode(Encoding.ASCII.GetBytes(Username), false)));
-					if (!check(s.GetStream(), "334")) throw new MailSenderException("User not known, log:\r\n" + LogBuilder.ToString(), null);
-					// The password is sent through the masked writer so the log never holds its
-					// encoded form.
-					WriteSecretBuffer(s.GetStream(), Encoding.ASCII.GetString(Base64.Encode(Encoding.ASCII.GetBytes(Password), false)));
-					if (!check(s.GetStream(), "235")) throw new MailSenderException("Authentication failed, log:\r\n" + LogBuilder.ToString(), null);
-				break;
+				switch (AuthenticationMethod) {
+					case MailSenderAuthenticationMethod.BasicAuthentication:
+						// The user name goes Base64-encoded on the AUTH LOGIN line; the server must
+						// answer 334 to ask for the password.
+						WriteBuffer(s.GetStream(), "AUTH LOGIN " + Encoding.ASCII.GetString(Base64.Encode(Encoding.ASCII.GetBytes(Username), false)));
+						if (!check(s.GetStream(), "334")) throw new MailSenderException("User not known, log:\r\n" + LogBuilder.ToString(), null);
+						// The password is sent through the masked writer so the log never holds its
+						// encoded form.
+						WriteSecretBuffer(s.GetStream(), Encoding.ASCII.GetString(Base64.Encode(Encoding.ASCII.GetBytes(Password), false)));
+						if (!check(s.GetStream(), "235")) throw new MailSenderException("Authentication failed, log:\r\n" + LogBuilder.ToString(), null);
+					break;
 
-				default:
-				break;
-			}
+					default:
+					break;
+				}
 
-			//Sender
-			WriteBuffer(s.GetStream(), "MAIL FROM: <" + msg.From.Email + ">");
-			if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send mail from the sender, Log:\r\n" + LogBuilder.ToString(), null);
+				//Sender
+				WriteBuffer(s.GetStream(), "MAIL FROM: <" + msg.From.Email + ">");
+				if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send mail from the sender, Log:\r\n" + LogBuilder.ToString(), null);
 			
-			// To, CC and BCC all receive RCPT TO; BCC appears only in the envelope, so hiding it
-			// depends on what RawEmail writes.
-			foreach (Recipient recipient in msg.To) {
-				// /Recipients
-				WriteBuffer(s.GetStream(), "RCPT TO: <" + recipient.Email + ">");
-				if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send to recipient <" + recipient.Email + ">, Log:\r\n" + LogBuilder.ToString(), null);
+				// To, CC and BCC all receive RCPT TO; BCC appears only in the envelope, so hiding it
+				// depends on what RawEmail writes.
+				foreach (Recipient recipient in msg.To) {
+					// /Recipients
+					WriteBuffer(s.GetStream(), "RCPT TO: <" + recipient.Email + ">");
+					if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send to recipient <" + recipient.Email + ">, Log:\r\n" + LogBuilder.ToString(), null);
+				}
+
+				//CC's to
+				foreach (Recipient recipient in msg.CC) {
+					WriteBuffer(s.GetStream(), "RCPT TO: <" + recipient.Email + ">");
+					if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send to recipient <" + recipient.Email + ">, Log:\r\n" + LogBuilder.ToString(), null);
+				}
+
+				//BCC to
+				foreach (Recipient recipient in msg.BCC) {
+					WriteBuffer(s.GetStream(), "RCPT TO: <" + recipient.Email + ">");
+					if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send to recipient <" + recipient.Email + ">, Log:\r\n" + LogBuilder.ToString(), null);
+				}
+
+				// Content
+				WriteBuffer(s.GetStream(), "DATA");
+				if (!check(s.GetStream(), "354")) throw new Exception("Failed to send data, Log:\r\n" + LogBuilder.ToString());
+				WriteBuffer(s.GetStream(), msg.RawEmail);
+				// Combined with the CRLF that WriteBuffer appends, this gives "\r\n.\r\n", which ends
+				// the DATA section.
+				WriteBuffer(s.GetStream(), "\r\n.");
+				if (!check(s.GetStream(), "250")) throw new Exception("Failed after sending data, Log:\r\n" + LogBuilder.ToString());
+
+				// QUIT
+				WriteBuffer(s.GetStream(), "QUIT");
+				if (!check(s.GetStream(), "221")) throw new Exception("Failed quiting session, Log:\r\n" + LogBuilder.ToString());
+			} finally {
+				s.Close();
 			}
-
-			//CC's to
-			foreach (Recipient recipient in msg.CC) {
-				WriteBuffer(s.GetStream(), "RCPT TO: <" + recipient.Email + ">");
-				if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send to recipient <" + recipient.Email + ">, Log:\r\n" + LogBuilder.ToString(), null);
-			}
-
-			//BCC to
-			foreach (Recipient recipient in msg.BCC) {
-				WriteBuffer(s.GetStream(), "RCPT TO: <" + recipient.Email + ">");
-				if (!check(s.GetStream(), "250")) throw new MailSenderException("Server refused to send to recipient <" + recipient.Email + ">, Log:\r\n" + LogBuilder.ToString(), null);
-			}
-
-			// Content
-			WriteBuffer(s.GetStream(), "DATA");
-			if (!check(s.GetStream(), "354")) throw new Exception("Failed to send data, Log:\r\n" + LogBuilder.ToString());
-			WriteBuffer(s.GetStream(), msg.RawEmail);
-			// Combined with the CRLF that WriteBuffer appends, this gives "\r\n.\r\n", which ends
-			// the DATA section.
-			WriteBuffer(s.GetStream(), "\r\n.");
-			if (!check(s.GetStream(), "250")) throw new Exception("Failed after sending data, Log:\r\n" + LogBuilder.ToString());
-
-			// QUIT
-			WriteBuffer(s.GetStream(), "QUIT");
-			if (!check(s.GetStream(), "221")) throw new Exception("Failed quiting session, Log:\r\n" + LogBuilder.ToString());
 		}
 		
 		/// <summary>
