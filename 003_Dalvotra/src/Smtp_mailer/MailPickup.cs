@@ -36,31 +36,34 @@ namespace Dalvotra.Smtp_mailer{
 			}
 
 			// The file is created before anything is written; if writing later throws, the file
-			// stays in the folder, possibly incomplete, and the stream is not closed.
+			// stays in the folder, possibly incomplete, and the stream is closed.
 			FileStream fs = File.Create(pickup_dir+createFileName());
+			try{
 
-			IEnumerator toEnum=msg.To.GetEnumerator();
-			IEnumerator ccEnum=msg.CC.GetEnumerator();
-			IEnumerator bccEnum=msg.BCC.GetEnumerator();
+				IEnumerator toEnum=msg.To.GetEnumerator();
+				IEnumerator ccEnum=msg.CC.GetEnumerator();
+				IEnumerator bccEnum=msg.BCC.GetEnumerator();
 
-			//Windows XP scheint wirklich nur auf die Headers zu schauen.
-			while(toEnum.MoveNext()){
-				// To, CC and BCC recipients all become X-Receiver lines in front of the raw
-				// message.
-				WriteBuffer(fs,"X-Receiver:"+((Recipient)toEnum.Current).Email);
+				//Windows XP scheint wirklich nur auf die Headers zu schauen.
+				while(toEnum.MoveNext()){
+					// To, CC and BCC recipients all become X-Receiver lines in front of the raw
+					// message.
+					WriteBuffer(fs,"X-Receiver:"+((Recipient)toEnum.Current).Email);
+				}
+				while(ccEnum.MoveNext()){
+					WriteBuffer(fs,"X-Receiver:"+((Recipient)ccEnum.Current).Email);
+				}
+				while(bccEnum.MoveNext()){
+					WriteBuffer(fs,"X-Receiver:"+((Recipient)bccEnum.Current).Email);
+				}
+
+				WriteBuffer(fs,"X-Sender:"+msg.From.Email);
+
+				// The raw message follows the envelope lines, followed by one more CR LF.
+				WriteBuffer(fs,msg.RawEmail);
+			}finally{
+				fs.Close();
 			}
-			while(ccEnum.MoveNext()){
-				WriteBuffer(fs,"X-Receiver:"+((Recipient)ccEnum.Current).Email);
-			}
-			while(bccEnum.MoveNext()){
-				WriteBuffer(fs,"X-Receiver:"+((Recipient)bccEnum.Current).Email);
-			}
-
-			WriteBuffer(fs,"X-Sender:"+msg.From.Email);
-
-			// The raw message follows the envelope lines, followed by one more CR LF.
-			WriteBuffer(fs,msg.RawEmail);
-			fs.Close();
 		}
 
 		/// <summary>
@@ -77,9 +80,9 @@ namespace Dalvotra.Smtp_mailer{
 		/// </summary>
 		/// <returns></returns>
 		private string createFileName(){
-			// A new time-seeded Random on each call can repeat the same name when called in quick
-			// succession, and File.Create then overwrites that file.
-			Random rnd=new Random();
+			// Each call seeds its Random from a new Guid, so calls in quick succession get
+			// different names.
+			Random rnd=new Random(Guid.NewGuid().GetHashCode());
 			System.Text.StringBuilder sb=new System.Text.StringBuilder("");
 			for(int i=5;i>0;i--){
 				sb.Append(rnd.Next().ToString("x",System.Globalization.CultureInfo.InvariantCulture));
