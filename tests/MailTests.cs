@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Dalvotra.Smtp_mailer;
+using Dalvotra.Utils.Mail;
 using Xunit;
 
 namespace Tests
@@ -38,6 +39,9 @@ namespace Tests
             Assert.Contains("Content-Type: Multipart/Mixed", raw);
             Assert.Contains("MIME-Version: 1.0\r\n", raw);
             Assert.Single(Regex.Matches(Raw(msg), "Content-ID: <inc>").Cast<Match>());
+            MimeContent shared = new MimeContent { ShareBoundary = true };
+            shared.TransportEncoding = EncodingType.Multipart;
+            Assert.Contains("boundary=", Encoding.ASCII.GetString(shared.Content));
             Assert.Equal("plain body, ümlaut", Mime.QuotedPrintable(Mime.Part(raw, "text/plain;\r\n\tcharset")));
             Assert.Equal("<p>html body</p>", Mime.QuotedPrintable(Mime.Part(raw, "text/html")));
             string attachment = Mime.Part(raw, "filename=\"" + Path.GetFileName(file) + "\"");

@@ -343,12 +343,13 @@ namespace Dalvotra.Utils.Mail{
 		}
 
 		private string GenerateBoundary(){
-			// With ShareBoundary set, no new boundary is made: LastBoundary and BoundaryBytes keep
-			// whatever this instance already holds, which is null on a fresh part.
-			if(!this.ShareBoundary){
+			// With ShareBoundary set, no new boundary is made once this instance holds one:
+			// LastBoundary and BoundaryBytes keep it; a fresh part gets a new one.
+			if(!this.ShareBoundary || LastBoundary==null){
 				string boundary;
-				// Five random non-negative ints in hex follow the "--PART_" prefix.
-				Random rnd=new Random();
+				// Five random non-negative ints in hex follow the "--PART_" prefix; the Random is
+				// seeded from a new Guid, so parts made in quick succession get different boundaries.
+				Random rnd=new Random(Guid.NewGuid().GetHashCode());
 				System.Text.StringBuilder adder=new System.Text.StringBuilder("--PART_");
 				for(int i=5;i>0;i--){
 					adder.Append(rnd.Next().ToString("x"));
