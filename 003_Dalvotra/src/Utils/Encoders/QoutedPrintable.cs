@@ -12,8 +12,7 @@ namespace Dalvotra.Utils.Encoders{
 		/// <param name="truncate">If true, this function will try to make a RFC2045 compliant output with all lines &lt;76 chars</param>
 		/// <returns></returns>
 		public static byte[] Encode(byte[] input,bool truncate){
-			// The truncate argument is ignored; this overload always wraps lines.
-			return System.Text.Encoding.ASCII.GetBytes(Encode(input,true,true));
+			return System.Text.Encoding.ASCII.GetBytes(Encode(input,true,truncate));
 		}
 
 		/// <summary>
