@@ -6,7 +6,7 @@
 # WEBROOT may name another copy of the web folder, as the tests do.
 set -eu
 root=$(cd "$(dirname "$0")" && pwd)
-web=$(cd "${WEBROOT:-$root/002_RalreLorContactBook/web}" && pwd)
+web=$(cd "${WEBROOT:-$root/RalreLor.ContactBook/web}" && pwd)
 port=${PORT:-8080}
 feed_port=${FEED_PORT:-8081}
 smtp_port=${SMTP_PORT:-2525}

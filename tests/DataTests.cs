@@ -184,6 +184,6 @@ namespace Tests
             }
         }
 
-        public static string Web(string path) { return Path.Combine(Root, "002_RalreLorContactBook/web", path); }
+        public static string Web(string path) { return Path.Combine(Root, "RalreLor.ContactBook/web", path); }
     }
 }

@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
 # Runs testrun as its code expects: the test page served at http://127.0.0.1/smtp-mailer-tests/ (nginx on
 # port 80) and the SMTP stand-in on 127.0.0.1:25, both as root. The mail lands in the folder named
-# C:\inetpub\mailroot\drop under 003_Dalvotra/testrun. testrun waits for Enter at the end.
+# C:\inetpub\mailroot\drop under Dalvotra/testrun. testrun waits for Enter at the end.
 set -eu
 root=$(cd "$(dirname "$0")/.." && pwd)
-here=$root/003_Dalvotra/testrun
+here=$root/Dalvotra/testrun
 bin=$here/bin/Debug
 run=$(mktemp -d)
 trap 'kill $(jobs -p) 2>/dev/null; rm -rf "$run"' EXIT
