@@ -104,26 +104,26 @@ namespace Dalvotra.Smtp_mailer
 			StringBuilder mimeHeaders = new StringBuilder();
 
 			if(this.From.Name.Length != 0)
-				mimeHeaders.AppendFormat("From: =?{0}?Q?{1}?= <{2}>\r\n",_Encoding.BodyName,QoutedPrintable.Encode(this.From.Name,_Encoding,true,false),HeaderText(this.From.Email));
+				mimeHeaders.AppendFormat("From: =?{0}?Q?{1}?= <{2}>\r\n",_Encoding.BodyName,QuotedPrintable.Encode(this.From.Name,_Encoding,true,false),HeaderText(this.From.Email));
 			else
 				mimeHeaders.AppendFormat("From: {0}\r\n", HeaderText(this.From.Email));
 
 			mimeHeaders.AppendFormat("Date: {0}\r\n", SMTPDate(this.Time));
 
 			if(this.Subject.Length != 0)
-				mimeHeaders.AppendFormat("Subject: =?{0}?Q?{1}?=\r\n",_Encoding.BodyName,QoutedPrintable.Encode(this.Subject,_Encoding,true,false));
+				mimeHeaders.AppendFormat("Subject: =?{0}?Q?{1}?=\r\n",_Encoding.BodyName,QuotedPrintable.Encode(this.Subject,_Encoding,true,false));
 			else
 				mimeHeaders.AppendFormat("Subject: \r\n");
 
 			foreach(Recipient recipient in this.To)
 				if(recipient.Name.Length != 0)
-					mimeHeaders.AppendFormat("To: =?{0}?Q?{1}?= <{2}>\r\n",_Encoding.BodyName,QoutedPrintable.Encode(recipient.Name,_Encoding,true,false),HeaderText(recipient.Email));
+					mimeHeaders.AppendFormat("To: =?{0}?Q?{1}?= <{2}>\r\n",_Encoding.BodyName,QuotedPrintable.Encode(recipient.Name,_Encoding,true,false),HeaderText(recipient.Email));
 				else
 					mimeHeaders.AppendFormat("To: {0}\r\n", HeaderText(recipient.Email));
 
 			foreach(Recipient recipient in this.CC)
 				if(recipient.Name != string.Empty)
-					mimeHeaders.AppendFormat("CC: =?{0}?Q?{1}?= <{2}>\r\n",_Encoding.BodyName,QoutedPrintable.Encode(recipient.Name,_Encoding,true,false),HeaderText(recipient.Email));
+					mimeHeaders.AppendFormat("CC: =?{0}?Q?{1}?= <{2}>\r\n",_Encoding.BodyName,QuotedPrintable.Encode(recipient.Name,_Encoding,true,false),HeaderText(recipient.Email));
 				else
 					mimeHeaders.AppendFormat("CC: {0}\r\n", HeaderText(recipient.Email));
 
@@ -222,28 +222,28 @@ namespace Dalvotra.Smtp_mailer
 				MimeContent HTMLBodyMIME = mimeTree.addMimeChild();
 				HTMLBodyMIME.ContentType = "text/html";
 				HTMLBodyMIME.ContentTypeDescription.Add("charset",_Encoding.BodyName);
-				HTMLBodyMIME.TransportEncoding = EncodingType.QoutedPrintable;
-				HTMLBodyMIME.Content = QoutedPrintable.Encode(HTMLBody,_Encoding, true);
+				HTMLBodyMIME.TransportEncoding = EncodingType.QuotedPrintable;
+				HTMLBodyMIME.Content = QuotedPrintable.Encode(HTMLBody,_Encoding, true);
 				
 				MimeContent TextBodyMIME = mimeTree.addMimeChild();
 				TextBodyMIME.ContentType = "text/plain";
 				TextBodyMIME.ContentTypeDescription.Add("charset",_Encoding.BodyName);
-				TextBodyMIME.TransportEncoding = EncodingType.QoutedPrintable;
-				TextBodyMIME.Content = QoutedPrintable.Encode(Body,_Encoding, true);
+				TextBodyMIME.TransportEncoding = EncodingType.QuotedPrintable;
+				TextBodyMIME.Content = QuotedPrintable.Encode(Body,_Encoding, true);
 			}
 			else if (Body != string.Empty)
 			{
 				mimeTree.ContentType = "text/plain";
 				mimeTree.ContentTypeDescription.Add("charset",_Encoding.BodyName);
-				mimeTree.TransportEncoding = EncodingType.QoutedPrintable;
-				mimeTree.Content = QoutedPrintable.Encode(Body,_Encoding, true);
+				mimeTree.TransportEncoding = EncodingType.QuotedPrintable;
+				mimeTree.Content = QuotedPrintable.Encode(Body,_Encoding, true);
 			}
 			else
 			{
 				mimeTree.ContentType = "text/html";
 				mimeTree.ContentTypeDescription.Add("charset",_Encoding.BodyName);
-				mimeTree.TransportEncoding = EncodingType.QoutedPrintable;
-				mimeTree.Content = QoutedPrintable.Encode(HTMLBody,_Encoding, true);
+				mimeTree.TransportEncoding = EncodingType.QuotedPrintable;
+				mimeTree.Content = QuotedPrintable.Encode(HTMLBody,_Encoding, true);
 			}
 
 			byte[] o = _Encoding.GetBytes(mimeHeaders.ToString());

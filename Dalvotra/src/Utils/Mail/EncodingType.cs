@@ -3,7 +3,7 @@ namespace Dalvotra.Utils.Mail {
 	/// Encoding type for email
 	/// </summary>
 	internal enum EncodingType {Multipart
-					   , QoutedPrintable
+					   , QuotedPrintable
 					   , Base64
 	}
 }

@@ -30,7 +30,7 @@ namespace Dalvotra.Utils.Mail{
 		/// <summary>
 		/// Determines how the content is encoded
 		/// </summary>
-		private EncodingType _TransportEncoding=EncodingType.QoutedPrintable;
+		private EncodingType _TransportEncoding=EncodingType.QuotedPrintable;
 		/// <summary>
 		/// The byte-array containing the contents
 		/// </summary>
@@ -362,7 +362,7 @@ namespace Dalvotra.Utils.Mail{
 		}
 
 		private string EncodingType2String(EncodingType type){
-			if(type==EncodingType.QoutedPrintable)return "quoted-printable";
+			if(type==EncodingType.QuotedPrintable)return "quoted-printable";
 			// Every type other than quoted-printable is reported as base64.
 			return "base64";
 		}

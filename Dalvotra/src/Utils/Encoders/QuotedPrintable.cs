@@ -4,7 +4,7 @@ namespace Dalvotra.Utils.Encoders{
 	/// <summary>
 	/// Used to generate quoted-printable encoded output
 	/// </summary>
-	internal class QoutedPrintable{
+	internal class QuotedPrintable{
 		/// <summary>
 		/// Encodes the input bytes to q-p bytes
 		/// </summary>
