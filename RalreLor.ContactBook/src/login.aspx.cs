@@ -55,7 +55,7 @@ namespace RalreLor.ContactBook
             {
                 bool isActive = Users.IsEnabled(username);
                 string type = Users.IsInRole(username, Users.UserTypes.Administrator) ? 
-                    Users.UserTypeNames[2] : Users.UserTypeNames[1];
+                    Users.UserTypeNames[(int)Users.UserTypes.Administrator] : Users.UserTypeNames[(int)Users.UserTypes.User];
                         
                 if ( Users.IsInRole(username, Users.UserTypes.User) && 
                     Settings.GetValue("AllowUserLogon") == "0") 

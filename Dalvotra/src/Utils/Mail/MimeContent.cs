@@ -159,8 +159,8 @@ namespace Dalvotra.Utils.Mail{
 				return _TransportEncoding;
 			}
 			set{
-				// Setting MultiPart adds a "boundary" parameter each time; Hashtable.Add throws if
-				// the key is already there, so MultiPart can only be set once per part.
+				// Setting Multipart adds a "boundary" parameter each time; Hashtable.Add throws if
+				// the key is already there, so Multipart can only be set once per part.
 				if(value==EncodingType.Multipart) ContentTypeDescription.Add("boundary",GenerateBoundary());
 				_TransportEncoding=value;
 			}
