@@ -40,8 +40,7 @@ namespace RalreLor.ContactBook
 			comm.Parameters.Add("@p19", homepage);
 			comm.Parameters.Add("@p20", comment);
 			comm.Parameters.Add("@p21", isLunar);
-			int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(comm);
+			int ret_cnt = DataHandler.ExecuteNonQuery(comm);
 			return (ret_cnt==1);
 		}
 
@@ -70,16 +69,14 @@ namespace RalreLor.ContactBook
 			comm.Parameters.Add("@p18", homepage);
 			comm.Parameters.Add("@p19", comment);
 			comm.Parameters.Add("@p20", isLunar);
-			int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(comm);
+			int ret_cnt = DataHandler.ExecuteNonQuery(comm);
 			return (ret_cnt==1);
 		}
 
 		public static bool Delete(int id)
 		{
             string cmd = "DELETE FROM ContactBook WHERE ID=" + id;
-            int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(cmd);
+            int ret_cnt = DataHandler.ExecuteNonQuery(cmd);
 
 			return (ret_cnt==1);
 		}
@@ -144,8 +141,7 @@ namespace RalreLor.ContactBook
 			
 			comm.Parameters.Add("@p1", oldphoto);
 			comm.Parameters.Add("@p2", id);
-			int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(comm);
+			int ret_cnt = DataHandler.ExecuteNonQuery(comm);
 			return (ret_cnt==1);
 		}
 
@@ -171,7 +167,6 @@ namespace RalreLor.ContactBook
 
 		public static void DeletePhotoFiles(int id, Page page)
 		{
-			string newstr = "";
 			string[] photos = GetPhotos(id);
 			for (int i=0;i<photos.Length;i++)
 			{
@@ -259,8 +254,7 @@ namespace RalreLor.ContactBook
 				string defs = "Male:True=男,False=女;Birthday:1900-1-1=, 0:00:00=";
 				string SQL = "SELECT [Name],[Group],Nickname,Male,Birthday,Job, OfficePhone,HomePhone,MobilePhone,Address,Postcode,IM_QQ,IM_MSN,Email,Homepage,Comment FROM ContactBook WHERE UserId=" + fromUserId + " ORDER BY [Group], [Index]";
 				DataTable dt = DataHandler.QueryDataTable(SQL);
-				int ret = Tools.ExportDataToExcel(dt, destExcelFile, targetSheet, columns, headers, defs);
-				return ret;
+				return Tools.ExportDataToExcel(dt, destExcelFile, targetSheet, columns, headers, defs);
 			}
 			return 0;
 		}

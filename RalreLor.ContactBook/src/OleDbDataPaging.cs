@@ -170,8 +170,7 @@ namespace RalreLor.ContactBook
 
 		private void ThrowException(string exMessage)
 		{
-			System.Exception ex = new System.Exception(exMessage);			
-			throw ex;			
+			throw new Exception(exMessage);
 		}
 
 		public int GetRecordCount()

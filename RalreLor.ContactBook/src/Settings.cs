@@ -13,9 +13,7 @@ namespace RalreLor.ContactBook
 				cmd.CommandText = "SELECT [Value] FROM [Settings] WHERE [Key]=?";
 				cmd.Parameters.Add("@p1", key);
 
-				string value = DataHandler.QueryScalar(cmd) + "";
-
-				return value;
+				return DataHandler.QueryScalar(cmd) + "";
 			}
 			else
 				return string.Empty;

@@ -127,7 +127,7 @@ namespace RalreLor.ContactBook
 			dgUsers.DataBind();
 
             skPagerLinks.StartNumber = 1;
-            skPagerLinks.EndNumber = (int)dt.ExtendedProperties[("PageCount")];
+            skPagerLinks.EndNumber = (int)dt.ExtendedProperties["PageCount"];
             skPagerLinks.Visible = (skPagerLinks.EndNumber > 1);
         }
 		#endregion

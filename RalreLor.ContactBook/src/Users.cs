@@ -35,8 +35,7 @@ namespace RalreLor.ContactBook
 			comm.Parameters.Add("@p4", name);
 			comm.Parameters.Add("@p5", email);
 			comm.Parameters.Add("@p6", enabled);
-			int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(comm);
+			int ret_cnt = DataHandler.ExecuteNonQuery(comm);
 			return (ret_cnt==1);
 		}
 
@@ -48,8 +47,7 @@ namespace RalreLor.ContactBook
 			comm.Parameters.Add("@p1", name);
 			comm.Parameters.Add("@p2", email);
 			comm.Parameters.Add("@p3", enabled);
-			int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(comm);
+			int ret_cnt = DataHandler.ExecuteNonQuery(comm);
 			return (ret_cnt==1);
 		}
 
@@ -65,16 +63,14 @@ namespace RalreLor.ContactBook
 			OleDbCommand comm = new OleDbCommand();
 			comm.CommandText = "UPDATE Users SET [Password]=? WHERE ID=" + id;
 			comm.Parameters.Add("@p1", pwd);
-			int ret_cnt = 0;
-			ret_cnt = DataHandler.ExecuteNonQuery(comm);
+			int ret_cnt = DataHandler.ExecuteNonQuery(comm);
 			return (ret_cnt==1);
 		}
 
 		public static string HashPassword(string password)
 		{
 			string cryptokey = "PLACEHOLDER_CRYPTO_KEY";
-			string hashed_pwd = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(password+cryptokey, "md5");
-			return hashed_pwd;
+			return System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(password+cryptokey, "md5");
 		}
 
 		// Only administrators can call this function
@@ -84,7 +80,7 @@ namespace RalreLor.ContactBook
 			if ( ret_cnt > 0 )
 			{
 				// Delete the contact book also
-				ret_cnt = DataHandler.ExecuteNonQuery("DELETE FROM ContactBook WHERE UserId=" + id);
+				DataHandler.ExecuteNonQuery("DELETE FROM ContactBook WHERE UserId=" + id);
 				return true;
 			}
 			else return false;
@@ -111,7 +107,7 @@ namespace RalreLor.ContactBook
 			comm.Parameters.Add("@p1", username);
 			object o = DataHandler.QueryScalar(comm);
 			if (o==null) return -1;
-			else return (int)(o);
+			else return (int)o;
 		}
 
 		// Check if the specified user is still enabled
@@ -120,7 +116,7 @@ namespace RalreLor.ContactBook
 			string str = "SELECT Enabled FROM Users WHERE ID=" + id;
 			object o = DataHandler.QueryScalar(str);
 
-			return o.Equals((bool)true);
+			return o.Equals(true);
 		}
 
 		public static bool IsEnabled(string username)
@@ -130,19 +126,18 @@ namespace RalreLor.ContactBook
 			comm.Parameters.Add("@p1", username);
 			object o = DataHandler.QueryScalar(comm);
 
-			return o.Equals((bool)true);
+			return o.Equals(true);
 		}
 
 		// Check if user status exists
 		public static bool UserExists(string username)
 		{
-			object o = null;
 			if (username.Trim().Length==0) return false;
 
 			OleDbCommand comm = new OleDbCommand();
 			comm.CommandText = "SELECT Count(ID) FROM Users WHERE Username=?";
 			comm.Parameters.Add("@p1", username);
-			o = DataHandler.QueryScalar(comm);
+			object o = DataHandler.QueryScalar(comm);
 
 			return o.Equals(1);
 		}
@@ -153,8 +148,7 @@ namespace RalreLor.ContactBook
 			comm.CommandText = "SELECT Count(ID) FROM Users WHERE Username=? AND [Password]=?";
 			comm.Parameters.Add("@p1", username);
 			comm.Parameters.Add("@P2", HashPassword(password));
-			object o = null;
-			o = DataHandler.QueryScalar(comm);
+			object o = DataHandler.QueryScalar(comm);
 
 			return o.Equals(1);
 		}
@@ -165,8 +159,7 @@ namespace RalreLor.ContactBook
 			comm.CommandText="SELECT Count(ID) FROM Users WHERE Username=? AND [Type]=?";
 			comm.Parameters.Add("@p1", username);
 			comm.Parameters.Add("@P2", (int)type);
-			object o = null;
-			o = DataHandler.QueryScalar(comm);
+			object o = DataHandler.QueryScalar(comm);
 
 			return o.Equals(1);
 		}
@@ -174,8 +167,7 @@ namespace RalreLor.ContactBook
 		public static int Count
 		{
 			get{
-				int cnt = (int)DataHandler.QueryScalar("SELECT Count(ID) FROM Users");
-				return cnt;
+				return (int)DataHandler.QueryScalar("SELECT Count(ID) FROM Users");
 			}
 		}
 
@@ -217,8 +209,7 @@ namespace RalreLor.ContactBook
 		// According to RFC1855 user name rules
 		public static bool IsValidUsername(string name)
 		{
-			string pattern;
-			pattern = @"^[A-Za-z]\w*(\.\w+)*$";
+			string pattern = @"^[A-Za-z]\w*(\.\w+)*$";
 			return Regex.IsMatch(name, pattern, RegexOptions.Singleline);
 		}
 

@@ -114,8 +114,7 @@ namespace RalreLor.ContactBook
 					// 发送EMAIL通知
 					if(isNotification)
 					{
-						System.IO.StreamReader objStreamReader;
-						objStreamReader = System.IO.File.OpenText(Server.MapPath("email.template"));
+						System.IO.StreamReader objStreamReader = System.IO.File.OpenText(Server.MapPath("email.template"));
 						string str = objStreamReader.ReadToEnd();
 						objStreamReader.Close();
 						str = str.Replace("%NAME%",tbName.Text.Trim());

@@ -28,11 +28,11 @@ namespace Dalvotra.Utils.Encoders{
 			foreach(byte x in input){
 				// Bare CR and bare LF each reset the column count, so line length is measured from
 				// the last break of either kind.
-				if(x==(byte)13 || x==(byte)10){ //we need the character index to start at 0, so we can correctly truncate lines within 76 chars
+				if(x==13 || x==10){ //we need the character index to start at 0, so we can correctly truncate lines within 76 chars
 					cIndex=0;
 					sb.Append((char)x);
 				}
-				else if((x>=(byte)33 && x<=(byte)60) || (x>=(byte)64 && x<=(byte)126) || x==(byte)63){
+				else if((x>=33 && x<=60) || (x>=64 && x<=126) || x==63){
 					sb.Append((char)x);
 					cIndex++;
 				}
