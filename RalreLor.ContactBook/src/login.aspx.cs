@@ -1,5 +1,3 @@
-using RalreLor.ContactBook;
-
 namespace RalreLor.ContactBook
 {
     using System;
